@@ -1,7 +1,5 @@
 using System;
-using EmguCV;
 using System.Drawing;
-using ZENDENO.Model.Handler;
 namespace ZENDENO.DataActivity
 {
     /// <summary>

@@ -17,7 +17,7 @@ using ZENDENO.DataProvider.InterfaceLayer;
 using ZENDENO.DataProvider.AccessLayer;
 using ZENDENO.DataProvider.AccessLayer.LocalConfig;
 using ZENDENO.DataProvider.AccessLayer.DeviceConfig;
-using IMeasureSDK;
+using static ZENDENO.DataActivity.IMeasureSDK;
 using ZENDENO.Serial;
 using Newtonsoft.Json;
 using ZENDENO.DataActivity;
@@ -28,7 +28,6 @@ using Emgu.CV;
 using ZENDENO.DataProvider.Entity.AlarmPicture;
 using System.Net.NetworkInformation;
 using System.Runtime.Remoting.Messaging;
-using DelegateBaseClass;
 using System.Runtime.CompilerServices;
 
 namespace ZENDENO.DataActivity

@@ -1,5 +1,4 @@
 using ZENDENO.DataProvider.AccessLayer.LocalConfig;
-using ZENDENO.DataProvider.Util;
 using System.Collections.Generic;
 
 namespace ZENDENO.DataActivity

@@ -169,7 +169,7 @@ namespace ZENDENO.DataActivity
                     // the left of the point when it would run into the right margin. Example:
                     // bitmap 1920, VLShowWidth 1440, label 100 wide: margin 240, so it flips once
                     // X > 1920 − (100 + 15 + 240) = 1565.
-                    if (bmp.Width - ptDraw.X < fWidth + 15 + (bmp.Width - ZENDENO.Constant.StaticVaries.VLShowWidth) / 2)
+                    if (bmp.Width - ptDraw.X < fWidth + 15 + (bmp.Width - StaticVaries.VLShowWidth) / 2)
                     {
                         // When the label would not fit above the point (Y less than 15 px plus its
                         // height), it is placed 15 px below instead. Otherwise it goes 15 px
@@ -339,7 +339,7 @@ namespace ZENDENO.DataActivity
                             // The fit test uses the box's left X while the label is drawn centred.
                             // When the label would pass VLShowWidth, it is instead pinned flush to
                             // that right edge.
-                            if (ptDraw.X + fWidth <= ZENDENO.Constant.StaticVaries.VLShowWidth)
+                            if (ptDraw.X + fWidth <= StaticVaries.VLShowWidth)
                             {
                                 graphics.FillRectangle(BrushFont, fXAlignCenter, xPoint, fWidth, fHeight);
                                 graphics.DrawString(sTemperature, Font32, CrossW, fXAlignCenter, xPoint);
@@ -348,8 +348,8 @@ namespace ZENDENO.DataActivity
                             {
                                 // The label is right-aligned so its end lands exactly on
                                 // VLShowWidth.
-                                graphics.FillRectangle(BrushFont, ZENDENO.Constant.StaticVaries.VLShowWidth - fWidth, xPoint, fWidth, fHeight);
-                                graphics.DrawString(sTemperature, Font32, CrossW, ZENDENO.Constant.StaticVaries.VLShowWidth - fWidth, xPoint);
+                                graphics.FillRectangle(BrushFont, StaticVaries.VLShowWidth - fWidth, xPoint, fWidth, fHeight);
+                                graphics.DrawString(sTemperature, Font32, CrossW, StaticVaries.VLShowWidth - fWidth, xPoint);
                             }
 
                         }
@@ -357,7 +357,7 @@ namespace ZENDENO.DataActivity
                         {
                             // Beside the box: 2 px right of it when that start point is inside
                             // VLShowWidth. Otherwise the label ends at the box's left edge.
-                            if (ptDraw.X + liWidth + 2 < ZENDENO.Constant.StaticVaries.VLShowWidth)
+                            if (ptDraw.X + liWidth + 2 < StaticVaries.VLShowWidth)
                             {
                                 // In this branch the fill uses the font-colour brush and the text
                                 // uses the cross colour, which is the reverse of the point labels.
@@ -429,7 +429,7 @@ namespace ZENDENO.DataActivity
                     {
                         // Same VL rule as the free-text overload. The label flips left when it
                         // would reach the right-hand margin outside VLShowWidth.
-                        if (bmp.Width - ptDraw.X < fWidth + 15 + (bmp.Width - ZENDENO.Constant.StaticVaries.VLShowWidth) / 2)
+                        if (bmp.Width - ptDraw.X < fWidth + 15 + (bmp.Width - StaticVaries.VLShowWidth) / 2)
                         {
                             if (ptDraw.Y < 15 + fHeight)
                             {
@@ -571,7 +571,7 @@ namespace ZENDENO.DataActivity
                     {
                         // Same VL margin rule as the other overloads. See the worked example in
                         // the free-text overload.
-                        if (bmp.Width - ptDraw.X < fWidth + 15 + (bmp.Width - ZENDENO.Constant.StaticVaries.VLShowWidth) / 2)
+                        if (bmp.Width - ptDraw.X < fWidth + 15 + (bmp.Width - StaticVaries.VLShowWidth) / 2)
                         {
                             if (ptDraw.Y < 15 + fHeight)
                             {
@@ -688,7 +688,7 @@ namespace ZENDENO.DataActivity
                 if (VideoType.VL == _VideoType)
                 {
                     // VL placement for the pointer text, with the same margin-aware flip.
-                    if (bmp.Width - ptDraw.X < fWidth + 15 + (bmp.Width - ZENDENO.Constant.StaticVaries.VLShowWidth) / 2)
+                    if (bmp.Width - ptDraw.X < fWidth + 15 + (bmp.Width - StaticVaries.VLShowWidth) / 2)
                     {
                         if (ptDraw.Y < 15 + fHeight)
                         {
@@ -819,7 +819,7 @@ namespace ZENDENO.DataActivity
                 if (VideoType.VL == _VideoType)
                 {
                     // Same VL margin-aware flip as the other overloads.
-                    if (bmp.Width - ptDraw.X < fWidth + 15 + (bmp.Width - ZENDENO.Constant.StaticVaries.VLShowWidth) / 2)
+                    if (bmp.Width - ptDraw.X < fWidth + 15 + (bmp.Width - StaticVaries.VLShowWidth) / 2)
                     {
                         if (ptDraw.Y < 15 + fHeight)
                         {

@@ -1,5 +1,4 @@
 using System;
-using ZENDENO.Model.Handler;
 namespace ZENDENO.DataActivity
 {
     /// <summary>

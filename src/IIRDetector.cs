@@ -1,4 +1,3 @@
-using ZENDENO.HttpServer;
 using ZENDENO.Serial;
 using System;
 using System.Drawing;

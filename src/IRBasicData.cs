@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 
-using ZENDENO.SharpGL;
 
 namespace ZENDENO.DataActivity
 {

@@ -1,6 +1,5 @@
 using System.Timers;
 
-using ZENDENO.Bmp;
 using ZENDENO.Serial;
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows;
 using System.Windows.Forms;
-using ZENDENO.HttpServer;
 using ZENDENO.Serial;
 
 namespace ZENDENO.DataActivity

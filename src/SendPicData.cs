@@ -1,7 +1,5 @@
 using System;
-using ZENDENO.Model.Handler;
 using System.Drawing;
-using EmguCV;
 namespace ZENDENO.DataActivity
 {
     /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using IMeasureSDK;
+using static ZENDENO.DataActivity.IMeasureSDK;
 using ZENDENO.DataProvider.AccessLayer.LocalConfig;
 using System.Drawing;
 using System.Runtime.InteropServices;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SDKVideo;
 using System.Runtime.InteropServices;
 using System.Drawing;
 using System.IO;
@@ -8,7 +7,6 @@ using System.Windows.Media;
 using ZENDENO.HttpServerLib;
 using System.Threading;
 using ZENDENO.Serial;
-using ZENDENO.DataActivity.Communication.Camera.TemperatureAlarm;
 using Emgu.CV;
 
 namespace ZENDENO.DataActivity
@@ -259,7 +257,7 @@ namespace ZENDENO.DataActivity
           {
               // Locks the device-wide object so brush updates from different threads do not
               // overlap.
-              lock (Device.shengshiObj)
+              lock (Device.belrariaObj)
               {
                   try
                   {
@@ -1229,8 +1227,8 @@ namespace ZENDENO.DataActivity
                   {
                       ImageTool.RECT rc = new ImageTool.RECT();
                       ImageTool.GetClientRect(_VLWndHandle, out rc);
-                      _DrawWidth = rc.Right - rc.Left;
-                      _DrawHeight = rc.Bottom - rc.Top;
+                      _DrawWidth = (int)(rc.Right - rc.Left);
+                      _DrawHeight = (int)(rc.Bottom - rc.Top);
                   }
               }
           }
