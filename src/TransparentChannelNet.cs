@@ -305,6 +305,7 @@ namespace ZENDENO.DataActivity
             fpgachecktime = System.DateTime.Now;
             fpgaTranferEndTime = System.DateTime.Now;
             this.SendFpgaUpgradeStartCMD();
+            FpgaStateCheckTimer.Enabled = true;
             status_Upgrade_fpga = 1;
             // This blocks the caller for 20 ms after the start command, before the file is read.
             System.Threading.Thread.Sleep(20);
