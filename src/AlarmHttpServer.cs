@@ -278,7 +278,7 @@ namespace ZENDENO.DataActivity
                 //判断获取数值是否正确
                 if (AlarmInfo!=null)
                 {
-                    this.AlarmInfo = (ZENDENO.DataActivity.AlarmInfo)ConvertObject(AlarmInfo);
+                    this.AlarmInfo = (ZENDENO.DataActivity.AlarmInfo)ConvertJsonToObject(AlarmInfo, this.AlarmInfo);
                   
                     result.status = "0";
                     result.message = "接收成功";
@@ -309,7 +309,7 @@ namespace ZENDENO.DataActivity
                 //判断获取数值是否正确
                 if (AlarmInfo != null)
                 {
-                    this.AlarmInfo = (ZENDENO.DataActivity.AlarmInfo)ConvertObject(AlarmInfo);
+                    this.AlarmInfo = (ZENDENO.DataActivity.AlarmInfo)ConvertJsonToObject(AlarmInfo, this.AlarmInfo);
 
                     result.status = "0";
                     result.message = "接收成功";
@@ -470,7 +470,7 @@ namespace ZENDENO.DataActivity
                 //判断获取数值是否正确
                 if (VLMatchPoint != null)
                 {
-                    this._PointMatch = (PointMatch)ConvertObject(VLMatchPoint);
+                    this._PointMatch = (PointMatch)ConvertJsonToObject(VLMatchPoint, this._PointMatch);
 
                     result.status = "0";
                     result.message = "接收成功";
