@@ -3622,6 +3622,25 @@ namespace ZENDENO.DataActivity
         }
         #endregion
 
+        /// <summary>
+        /// 人脸测温：把最新的可见光人脸区域换算为红外测温区域，供本帧取各人脸最高温
+        /// </summary>
+        public void FaceTempDetect()
+        {
+            Monitor.Enter(_FaceDetecLock);
+            try
+            {
+                if (_VLFaceRects.Count > 0)
+                    GetIRFaceRects();
+                else
+                    ClearIRFaceRects();
+            }
+            finally
+            {
+                Monitor.Exit(_FaceDetecLock);
+            }
+        }
+
         #region 清空当前面阵上面
         /// <summary>
         /// 清空测温矩阵

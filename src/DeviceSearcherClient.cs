@@ -403,6 +403,52 @@ namespace ZENDENO.DataActivity
             return true;
          
         }
+        /// <summary>
+        /// 对可见光BMP数据（54字节文件头，每像素4字节，自下而上）做人脸检测，结果按源图坐标填入 FaceArray
+        /// </summary>
+        public void Detect(byte[] bmp)
+        {
+            if (!isInitSucc || bmp == null)
+                return;
+            if (tempImg == null)
+            {
+                tempImg = new byte[ImgWidth * ImgHeight * 3];
+                ImgPtr = Marshal.AllocHGlobal(tempImg.Length);
+            }
+            // 转为自上而下的BGR24
+            for (int y = 0; y < ImgHeight; y++)
+            {
+                int src = 54 + (ImgHeight - 1 - y) * ImgWidth * 4;
+                int dst = y * ImgWidth * 3;
+                for (int x = 0; x < ImgWidth; x++, src += 4, dst += 3)
+                {
+                    tempImg[dst] = bmp[src];
+                    tempImg[dst + 1] = bmp[src + 1];
+                    tempImg[dst + 2] = bmp[src + 2];
+                }
+            }
+            Marshal.Copy(tempImg, 0, ImgPtr, tempImg.Length);
+            VLFaceDetectDll.APIdetecting(device.vlfacedectorid, ref device.VLAPIpstFacePos, ImgPtr, FaceThresh,
+                ImgWidth, ImgHeight, device.VLAPIpstFacePos.bboxs.Length, device.nMinFaceSize);
+            faceArray.Clear();
+            for (int i = 0; i < device.VLAPIpstFacePos.num && i < device.VLAPIpstFacePos.bboxs.Length; i++)
+            {
+                VLFaceDetectDll.stRectPos box = device.VLAPIpstFacePos.bboxs[i];
+                FaceRect rect = new FaceRect();
+                rect.nX = (int)box.x;
+                rect.nY = (int)box.y;
+                rect.nWidth = (int)box.w;
+                rect.nHeight = (int)box.h;
+                rect.fProbility = box.prob;
+                faceArray.Add(rect);
+            }
+        }
+
+        /// <summary>
+        /// 人脸检测阈值
+        /// </summary>
+        private const double FaceThresh = 0.7;
+
         public int FDSDK_UnInit()
         {
             // A zero id means there is nothing to release. The id is reset to zero afterwards so
