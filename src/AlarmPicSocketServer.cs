@@ -349,7 +349,7 @@ namespace ZENDENO.DataActivity
         }
         byte[] irLengthBytes = BitConverter.GetBytes(irBuffer.Length);
         memoryStream.Write(header, 0, header.Length);
-        int num = maxBytes.Length + vlLengthBytes.Length + vlBuffer.Length + irLengthBytes.Length + irBuffer.Length;
+        int num = maxBytes.Length + vlLengthBytes.Length + vlBuffer.Length + irLengthBytes.Length + irBuffer.Length + minBytes.Length + flagBytes.Length;
         byte[] lengthBytes = BitConverter.GetBytes(num);
         memoryStream.Write(lengthBytes, 0, lengthBytes.Length);
         memoryStream.Write(maxBytes, 0, maxBytes.Length);

@@ -3599,6 +3599,12 @@ namespace ZENDENO.DataActivity
         {
             if (faceDetect_VL == null)
                 faceDetect_VL = new FaceDetect(this);
+            if (faceDetectThread == null)
+            {
+                faceDetectThread = new Thread(FaceDetectThreadFunction);
+                faceDetectThread.IsBackground = true;
+                faceDetectThread.Start();
+            }
             _IsFaceDetecting = true;
             return true;
         }

@@ -2364,7 +2364,7 @@ namespace ZENDENO.DataActivity
                                         int m = 0;
                                         for (; m < _LowTemprAreaNum; m++)
                                         {
-                                            if (Math.Abs(ptLowCentroid.X - _arrLowTemprArea[m].ptCentroidImg.X) + Math.Abs(ptLowCentroid.Y - _arrLowTemprArea[m].ptCentroidImg.Y) < 20)
+                                            if (Math.Abs(ptLowCentroid.X - _arrLowTemprArea[m].ptLowCentroidImg.X) + Math.Abs(ptLowCentroid.Y - _arrLowTemprArea[m].ptLowCentroidImg.Y) < 20)
                                             {
                                                 break;
                                             }
@@ -2447,8 +2447,7 @@ namespace ZENDENO.DataActivity
         public Point[] VLAlarmPoint = new Point[_MAX_STACK_POINTS];
         /// <summary>
         /// Same growing as GetFrameAlarmArea, but it runs only when face mode is on and counts into
-        /// _HighTemprAreaNumEX. Duplicates and the MAX_STACK limit are still checked against the
-        /// _HighTemprAreaNum field, not against this count.
+        /// _HighTemprAreaNumEX. Regions are written, de-duplicated and limited by this count.
         /// </summary>
         private void GetFrameHighAlarmArea(short[] pAdArray)
         {
@@ -2503,7 +2502,7 @@ namespace ZENDENO.DataActivity
                                         isSuccessRegion = false;
                                     if (isSuccessRegion)
                                     {
-                                        _HighTemprAreaNum = this._HighTemprAreaNum;
+                                        _HighTemprAreaNum = this._HighTemprAreaNumEX;
                                     }
                                     if (_HighTemprAreaNum >= _MAX_STACK_POINTS)
                                         break;

@@ -389,7 +389,7 @@ namespace ZENDENO.DataActivity
       {
           get
           {
-              return _ptrAlarmBmp;
+              return ptrBmp;
           }
       }
       /// <summary>
@@ -1175,9 +1175,9 @@ namespace ZENDENO.DataActivity
                   }
                   if (_IsDrawMouseT && _MouseStr != "")
                   {
-                      _TemprPoint.X = (int)(_TransformMatrix[0, 0] * _TemprPoint.X + _TransformMatrix[0, 1] * _TemprPoint.Y + _TransformMatrix[0, 2]);
-                      _TemprPoint.Y = (int)(_TransformMatrix[1, 0] * _TemprPoint.X + _TransformMatrix[1, 1] * _TemprPoint.Y + _TransformMatrix[1, 2]);
-                      _DrawObject.Drawing(_BmpFrameData, _MouseStr, _TemprPoint);
+                      Point vlPoint = new Point((int)(_TransformMatrix[0, 0] * _TemprPoint.X + _TransformMatrix[0, 1] * _TemprPoint.Y + _TransformMatrix[0, 2]),
+                          (int)(_TransformMatrix[1, 0] * _TemprPoint.X + _TransformMatrix[1, 1] * _TemprPoint.Y + _TransformMatrix[1, 2]));
+                      _DrawObject.Drawing(_BmpFrameData, _MouseStr, vlPoint);
                   }
               }
               catch { }
