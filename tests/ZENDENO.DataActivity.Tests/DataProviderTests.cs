@@ -12,12 +12,12 @@ using ZENDENO.DataProvider.Properties;
 
 namespace ZENDENO.DataActivity.Tests
 {
+    [Collection("Alarm picture ports")]
     public class DataProviderTests
     {
         [Fact]
         public void AlarmPicIsSentToTheRecordServerOfSystemConfig()
         {
-            lock (Ports.P8006)
             {
                 if (File.Exists("SystemConfig.xml"))
                     File.Delete("SystemConfig.xml");
@@ -128,14 +128,5 @@ namespace ZENDENO.DataActivity.Tests
                 File.Delete(path);
             }
         }
-    }
-
-    /// <summary>
-    /// Tests that use a fixed port of the program lock its object.
-    /// </summary>
-    static class Ports
-    {
-        public static readonly object P8006 = new object();
-        public static readonly object P8007 = new object();
     }
 }
