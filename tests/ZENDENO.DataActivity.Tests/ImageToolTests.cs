@@ -1,10 +1,55 @@
 using System.Drawing;
+using System.Drawing.Imaging;
 using Xunit;
 
 namespace ZENDENO.DataActivity.Tests
 {
     public class ImageToolTests
     {
+        static Bitmap TwoColours(int width, int height, Color left, Color right)
+        {
+            Bitmap bmp = new Bitmap(width, height);
+            bmp.SetResolution(96, 96);
+            using (Graphics g = Graphics.FromImage(bmp))
+            {
+                g.Clear(left);
+                using (Brush brush = new SolidBrush(right))
+                    g.FillRectangle(brush, width / 2, 0, width - width / 2, height);
+            }
+            return bmp;
+        }
+
+        [Fact]
+        public void BitmapBytesRoundTrip()
+        {
+            Bitmap source = TwoColours(10, 6, Color.Red, Color.Blue);
+            Bitmap back = ImageTool.GetBitmap(ImageTool.ConvertBmpImageToArray(source, ImageFormat.Png));
+            Assert.Equal(new Size(10, 6), back.Size);
+            Assert.Equal(Color.Red.ToArgb(), back.GetPixel(1, 1).ToArgb());
+            Assert.Equal(Color.Blue.ToArgb(), back.GetPixel(8, 4).ToArgb());
+        }
+
+        [Fact]
+        public void ThumbnailKeepsTheAspectInsideMargins()
+        {
+            Bitmap thumb = ImageTool.GetThumbnailImage(TwoColours(40, 20, Color.Red, Color.Blue), 20, 20, PixelFormat.Format24bppRgb);
+            Assert.Equal(new Size(20, 20), thumb.Size);
+            // 40x20 scaled by 0.5 is drawn 20x10, 5 pixels down.
+            Assert.Equal(Color.Black.ToArgb(), thumb.GetPixel(10, 2).ToArgb());
+            Assert.Equal(Color.Red.ToArgb(), thumb.GetPixel(3, 10).ToArgb());
+            Assert.Equal(Color.Blue.ToArgb(), thumb.GetPixel(16, 10).ToArgb());
+        }
+
+        [Fact]
+        public void MergePutsTheImagesSideBySide()
+        {
+            Bitmap merged = ImageTool.MergeImage(TwoColours(8, 8, Color.Red, Color.Red), TwoColours(8, 8, Color.Blue, Color.Blue), 16, 10);
+            Assert.Equal(new Size(32, 10), merged.Size);
+            Assert.Equal(Color.Red.ToArgb(), merged.GetPixel(8, 5).ToArgb());
+            Assert.Equal(Color.Blue.ToArgb(), merged.GetPixel(24, 5).ToArgb());
+            Assert.Null(ImageTool.MergeImage(null, merged, 16, 10));
+        }
+
         [Fact]
         public void EmguThumbnailHasTheAskedSizeAndKeepsTheHalves()
         {
