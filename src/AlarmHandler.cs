@@ -277,9 +277,17 @@ namespace ZENDENO.DataActivity
 
             if (alarmPicSocketServer != null)
                 alarmPicSocketServer.SendAlarmPic(data);
-            if (_Device.IsStartPostAlarm)
+            bool isPostAlarm = _Device.IsStartPostAlarm;
+            bool isLoginPost = _Device.IsOpenHttpPost && _Device.LoginResult;
+            if (isPostAlarm || isLoginPost)
             {
-                Thread postThread = new Thread(() => PostAlarm(data));
+                Thread postThread = new Thread(() =>
+                {
+                    if (isPostAlarm)
+                        PostAlarm(data, _Device.HttpPostAlarmURL, false);
+                    if (isLoginPost)
+                        PostAlarm(data, _Device.strPostUrl, true);
+                });
                 postThread.IsBackground = true;
                 postThread.Start();
             }
@@ -371,6 +379,8 @@ namespace ZENDENO.DataActivity
             data.DeviceId = _Device.DevID;
             data.SnatchTime = DateTime.Now;
             alarmPicSocketServer.SendVLAndIRPic(data);
+            irBmp.Dispose();
+            vlBmp.Dispose();
         }
         #endregion
 
@@ -408,18 +418,23 @@ namespace ZENDENO.DataActivity
         }
 
         /// <summary>
-        /// 报警数据以JSON推送到设备的Http报警地址
+        /// 报警数据以JSON推送到url：useSession为true时带登录会话（HttpClientSend），
+        /// 否则为Http报警地址（HttpPostAlarm），端口大于0时替换为HttpPostAlarmPort
         /// </summary>
-        private void PostAlarm(AlarmData data)
+        private void PostAlarm(AlarmData data, string url, bool useSession)
         {
             try
             {
                 MSAlarmData alarm = new MSAlarmData();
                 alarm.AlarmPointList = new List<MSAlarmPoint>();
-                if (data.IRTemprPoints != null)
+                foreach (TemprPoint[] points in new TemprPoint[][] { data.IRTemprPoints, data.IRTemprPoints_LT })
                 {
-                    foreach (TemprPoint tp in data.IRTemprPoints)
+                    if (points == null)
+                        continue;
+                    foreach (TemprPoint tp in points)
                     {
+                        if (tp.AlarmFlag != 1)
+                            continue;
                         MSAlarmPoint point = new MSAlarmPoint();
                         point.Type = 4;
                         point.temperature = tp.Temperature;
@@ -433,16 +448,17 @@ namespace ZENDENO.DataActivity
                 alarm.alerttime = data.AlarmTime.ToString("yyyy-MM-dd HH:mm:ss");
                 alarm.DeviceIP = _Device._IRDetectorPara.IpAddr;
 
-                UriBuilder uri = new UriBuilder(_Device.HttpPostAlarmURL);
-                uri.Port = _Device.HttpPostAlarmPort;
+                UriBuilder uri = new UriBuilder(url);
+                if (!useSession && _Device.HttpPostAlarmPort > 0)
+                    uri.Port = _Device.HttpPostAlarmPort;
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(uri.Uri);
                 request.Method = "POST";
                 request.ContentType = "application/json; charset=UTF-8";
                 request.Timeout = 5000;
                 request.CookieContainer = new CookieContainer();
-                if (_HttpContext.Cookies != null)
+                if (useSession && _HttpContext.Cookies != null)
                     request.CookieContainer.Add(uri.Uri, _HttpContext.Cookies);
-                if (_HttpContext.Referer != null)
+                if (useSession && _HttpContext.Referer != null)
                     request.Referer = _HttpContext.Referer;
                 byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(alarm));
                 using (Stream stream = request.GetRequestStream())

@@ -73,8 +73,14 @@ namespace ZENDENO.DataActivity
             {
                 while (_Recording)
                 {
-                    WriteFrame(ref _IRAvi, _AviFileArgs.IR, "IR");
-                    WriteFrame(ref _VLAvi, _AviFileArgs.VL, "VL");
+                    Bitmap ir, vl;
+                    lock (_Device.belrariaObj)
+                    {
+                        ir = _AviFileArgs.IR;
+                        vl = _AviFileArgs.VL;
+                    }
+                    WriteFrame(ref _IRAvi, ir, "IR");
+                    WriteFrame(ref _VLAvi, vl, "VL");
                     Thread.Sleep(1000 / FrameFreq);
                 }
             }
