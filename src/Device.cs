@@ -2512,7 +2512,7 @@ namespace ZENDENO.DataActivity
             {
                 i++;
                 // The first argument is a full local file path, not a folder as in the calls
-                // above. The remote name is an absolute local-style path.
+                // above. The remote name is an absolute local-style path; Download asks for its file name.
                 bConfigHttpCompleted = ftp.Download(HttpconfigpathName,
                                                             String.Format("{0}\\DeviceConfig-{1}.xml",
                                                               AppDomain.CurrentDomain.BaseDirectory, _DevID));

@@ -86,6 +86,8 @@ namespace ZENDENO.Start
             _DevMgr.AddDevice(device);
             _DevMgr.CurrDev = device;
             device.OpenDevice();
+            if (device._IsStartFace)
+                device.StartFaceDetect();
             if (!String.IsNullOrEmpty(localConfig.devceconfig.BlackBodyWifi.IP))
                 device.InitBlackBodyWifi();
         }
@@ -244,6 +246,9 @@ namespace ZENDENO.Start
                 net.VL_MATCH.Point3.Y = match.VLMatchPoint[2].Y;
                 device._NetDevConfigIntf.Save(net);
                 device.UpdateDeviceConfig();
+                // 配置文件上传到相机，再下载回来更新红外/可见光变换矩阵
+                device.UpLoadDeviceConfig();
+                device.updateCurves();
             };
         }
     }

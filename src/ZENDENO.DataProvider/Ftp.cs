@@ -22,9 +22,13 @@ namespace ZENDENO.DataProvider
             _Credential = new NetworkCredential(userName ?? "anonymous", password ?? "");
         }
 
+        /// <summary>
+        /// 远程文件名取remoteName的文件名部分
+        /// </summary>
         private FtpWebRequest CreateRequest(string remoteName, string method)
         {
-            FtpWebRequest request = (FtpWebRequest)WebRequest.Create(_RootUri + remoteName);
+            string name = remoteName.Substring(remoteName.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
+            FtpWebRequest request = (FtpWebRequest)WebRequest.Create(_RootUri + name);
             request.Method = method;
             request.Credentials = _Credential;
             request.UseBinary = true;
@@ -59,18 +63,24 @@ namespace ZENDENO.DataProvider
         /// </summary>
         public void Upload(string localFile)
         {
-            string name = localFile.Substring(localFile.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
-            FtpWebRequest request = CreateRequest(name, WebRequestMethods.Ftp.UploadFile);
-            using (FileStream fs = File.OpenRead(localFile))
-            using (Stream rs = request.GetRequestStream())
+            try
             {
-                fs.CopyTo(rs);
+                FtpWebRequest request = CreateRequest(localFile, WebRequestMethods.Ftp.UploadFile);
+                using (FileStream fs = File.OpenRead(localFile))
+                using (Stream rs = request.GetRequestStream())
+                {
+                    fs.CopyTo(rs);
+                }
+                request.GetResponse().Close();
             }
-            request.GetResponse().Close();
+            catch (Exception ee)
+            {
+                Console.WriteLine("Ftp " + ee.Message);
+            }
         }
 
         /// <summary>
-        /// 下载远程文件到本地目录
+        /// 下载远程文件到本地目录，远程文件名取remoteName的文件名部分
         /// </summary>
         public bool Download(string localDir, string remoteName)
         {
