@@ -19,7 +19,7 @@ namespace Emgu.CV.CvEnum
 {
     public enum Inter
     {
-        Cubic = 2,
+        Cubic,
     }
 }
 

@@ -17,22 +17,23 @@ namespace ZENDENO.DataActivity
         public const uint NET_DVR_STD_VIDEODATA = 4;
         public const uint NET_DVR_STD_AUDIODATA = 5;
 
-        public const uint ZOOM_IN = 11;
-        public const uint ZOOM_OUT = 12;
-        public const uint FOCUS_NEAR = 13;
-        public const uint FOCUS_FAR = 14;
-        public const uint TILT_UP = 21;
-        public const uint TILT_DOWN = 22;
-        public const uint PAN_LEFT = 23;
-        public const uint PAN_RIGHT = 24;
-        public const uint UP_LEFT = 25;
-        public const uint UP_RIGHT = 26;
-        public const uint DOWN_LEFT = 27;
-        public const uint DOWN_RIGHT = 28;
-        public const uint WIPER_PWRON = 3;
-        public const uint SET_PRESET = 8;
-        public const uint CLE_PRESET = 9;
-        public const uint GOTO_PRESET = 39;
+        public const uint ZOOM_IN = 1;
+        public const uint ZOOM_OUT = 2;
+        public const uint FOCUS_NEAR = 3;
+        public const uint FOCUS_FAR = 4;
+        public const uint TILT_UP = 5;
+        public const uint TILT_DOWN = 6;
+        public const uint PAN_LEFT = 7;
+        public const uint PAN_RIGHT = 8;
+        public const uint UP_LEFT = 9;
+        public const uint UP_RIGHT = 10;
+        public const uint DOWN_LEFT = 11;
+        public const uint DOWN_RIGHT = 12;
+        public const uint WIPER_PWRON = 13;
+
+        public const uint SET_PRESET = 1;
+        public const uint CLE_PRESET = 2;
+        public const uint GOTO_PRESET = 3;
         #endregion
 
         public delegate void REALDATACALLBACK(int lRealHandle, uint dwDataType, IntPtr pBuffer, uint dwBufSize, IntPtr pUser);

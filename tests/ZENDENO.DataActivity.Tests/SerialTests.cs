@@ -42,13 +42,15 @@ namespace ZENDENO.DataActivity.Tests
             byte[] upload = { 0x08, 0, 0, 0, 0x78, 0x56, 0x34, 0x12, 0xF0, 0xDE, 0xBC, 0x9A, 0x58, 0xE2, 0x01, 0x00 };
             List<int> codes = new List<int>();
             List<byte> received = new List<byte>();
+            // What the camera and UI threads saw, asserted on this thread after they end.
+            byte startCommand = 0;
+            bool upgradeStarted = false;
             using (UdpClient peer = Peer())
             {
                 Thread camera = new Thread(() =>
                 {
                     IPEndPoint from = null;
-                    byte[] start = peer.Receive(ref from);
-                    Assert.Equal(0xA1, start[3]);
+                    startCommand = peer.Receive(ref from)[3];
                     peer.Send(new byte[] { 0x55, 0xAA, 0x01, 0x00, 0x01, 0xF0 }, 6, from);
                     while (received.Count < upload.Length)
                         received.AddRange(peer.Receive(ref from));
@@ -62,7 +64,7 @@ namespace ZENDENO.DataActivity.Tests
                 {
                     TransparentChannelNet channel = new TransparentChannelNet("127.0.0.1", 4950, 0);
                     channel.OnFpgaUpdate += (status, info) => { lock (codes) codes.Add(status); };
-                    Assert.True(channel.FPGAUpgrade(file));
+                    upgradeStarted = channel.FPGAUpgrade(file);
                     // The host's UI thread pumps the dispatcher that ticks the chunk sender.
                     DispatcherFrame frame = new DispatcherFrame();
                     DispatcherTimer check = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(50) };
@@ -83,7 +85,9 @@ namespace ZENDENO.DataActivity.Tests
                 });
                 ui.Start();
                 Assert.True(ui.Join(15000));
+                Assert.True(upgradeStarted);
                 Assert.True(camera.Join(1000));
+                Assert.Equal(0xA1, startCommand);
                 Assert.Equal(upload, received.ToArray());
                 Assert.Equal(new[] { 4, 0 }, codes);
                 IPEndPoint sender = null;
