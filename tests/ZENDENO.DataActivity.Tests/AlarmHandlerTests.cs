@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
@@ -27,10 +26,7 @@ namespace ZENDENO.DataActivity.Tests
         [Fact]
         public void AlarmPostsItsAlarmPointsAndOnlyThePostUrlCarriesTheLoginSession()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
-            free.Stop();
+            string url = "http://127.0.0.1:" + AlarmHttpServerTests.FreePort() + "/";
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add(url);
             listener.Start();

@@ -10,7 +10,7 @@ namespace ZENDENO.DataActivity.Tests
 {
     public class AlarmHttpServerTests
     {
-        static int FreePort()
+        internal static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
