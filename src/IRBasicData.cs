@@ -78,9 +78,9 @@ namespace ZENDENO.DataActivity
             {
                 try
                 {
-                    Bitmap irData = new Bitmap(IRName);
                     // If the VL load then fails, IR stays set while VL is null.
-                    this._irFrameData = (Bitmap)irData.Clone();
+                    using (Bitmap irData = new Bitmap(IRName))
+                        this._irFrameData = (Bitmap)irData.Clone();
                 }
                 catch (SystemException se)
                 {
@@ -93,8 +93,8 @@ namespace ZENDENO.DataActivity
             {
                 try
                 {
-                    Bitmap vlData = new Bitmap(VLName);
-                    this._vlFrameData = (Bitmap)vlData.Clone();
+                    using (Bitmap vlData = new Bitmap(VLName))
+                        this._vlFrameData = (Bitmap)vlData.Clone();
                 }
                 catch (SystemException se)
                 {

@@ -1012,7 +1012,7 @@ namespace ZENDENO.DataActivity
             try
             {
                 // The buffer is only ever enlarged. A smaller frame reuses the larger array, and
-                // the copy below then fills the whole array length.
+                // the copy below fills only the frame's own length.
                 if (dector._MeasureData == null)
                 {
                     dector._MeasureData = new short[Y16Info.Y16DataLen];
@@ -1026,7 +1026,7 @@ namespace ZENDENO.DataActivity
                 {
                     // Copy, rotation and the ready flag happen under Y16FrameDataObj, so readers
                     // holding that lock never see a half-copied or half-rotated frame.
-                    Marshal.Copy(Y16Info.Y16Data, dector._MeasureData, 0, dector._MeasureData.Length);
+                    Marshal.Copy(Y16Info.Y16Data, dector._MeasureData, 0, Y16Info.Y16DataLen);
                     int ff = dector._MeasureData[dector._MeasureData.Length - 1];
                     // The rotation is applied when the camera is NOT in down-install mode, the
                     // opposite of the bitmap flips in GetStream.
@@ -1045,7 +1045,7 @@ namespace ZENDENO.DataActivity
                         if (dector.y16Buffer == null)
                             dector.y16Buffer = new byte[Y16Info.Y16DataLen * 2];
                         Marshal.Copy(Y16Info.Y16Data, dector.y16Buffer, 0, Y16Info.Y16DataLen * 2);
-                        fs.Write(dector.y16Buffer, 0, dector._MeasureData.Length * 2);
+                        fs.Write(dector.y16Buffer, 0, Y16Info.Y16DataLen * 2);
                         dector._startSnapY16 = false;
                     }
                 }
@@ -1064,7 +1064,6 @@ namespace ZENDENO.DataActivity
             return 0;
         }
 
-        private static int[] nHist = new int[16384];
         /// <summary>
         /// Builds an 8-bit grey image from a Y16 frame by histogram clipping and a linear stretch.
         /// Y8 must hold at least nWidth*nHeight*3 bytes, because every pixel is written as three
@@ -1080,6 +1079,7 @@ namespace ZENDENO.DataActivity
             int Ystar;
             int YstarNew;
             int ImageSizeMul;
+            int[] nHist = new int[16384];
             ImageSize = nWidth * nHeight;
             // Contrast and brightness arrive as percentages and are scaled to 0..255. For example,
             // 50 becomes 127 through integer division.
@@ -1089,9 +1089,9 @@ namespace ZENDENO.DataActivity
             for (i = 0; i < ImageSize; i++)
             {
                 // Samples are shifted by 4096 so they index the 16384-bin histogram. A sample
-                // below -4096 would give a negative index, so it is skipped and left out of the
-                // mean.
-                if ((Y16[i] + 4096) >= 0)
+                // below -4096 or above 12287 would fall outside it, so it is skipped and left out
+                // of the mean.
+                if ((Y16[i] + 4096) >= 0 && (Y16[i] + 4096) < 16384)
                 {
                     nHist[(Y16[i] + 4096)]++;
                     nSum += (Y16[i] + 4096);
@@ -1135,13 +1135,13 @@ namespace ZENDENO.DataActivity
             // Slope is fixed-point with 10 fractional bits (×1024), which the shift in the pixel
             // loop removes again.
             Slope = 1024 * ImageSizeMul / (nOffset + nStretch);
-            Ystar = YstarNew - Ymean * ImageSizeMul;
+            Ystar = YstarNew - (Ymean * Slope >> 10);
             //计算灰度值
             unsafe
             {
                 for (i = 0; i < ImageSize; i++)
                 {
-                    Y = (Y16[i] + 4096) * Slope >> 10 + Ystar;
+                    Y = ((Y16[i] + 4096) * Slope >> 10) + Ystar;
                     // Results outside 0..255 are clamped to white or black instead of wrapping
                     // around when cast to byte.
                     if (Y > 255)
@@ -1200,8 +1200,8 @@ namespace ZENDENO.DataActivity
                 }
                 try
                 {
-                    Marshal.Copy(RGBInfo.RGBData, dector._FrameData, 0, dector._FrameData.Length);
-                    Marshal.Copy(RGBInfo.RGBData, dector._FrameDataToSnapIRPic, 0, dector._FrameData.Length);
+                    Marshal.Copy(RGBInfo.RGBData, dector._FrameData, 0, RGBInfo.RGBDataLen);
+                    Marshal.Copy(RGBInfo.RGBData, dector._FrameDataToSnapIRPic, 0, RGBInfo.RGBDataLen);
                 }
                 catch (SystemException ex)
                 {

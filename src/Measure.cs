@@ -43,6 +43,11 @@ namespace ZENDENO.DataActivity
         /// last call.
         /// </summary>
         private IntPtr _ADArrayPtr = IntPtr.Zero;
+        /// <summary>
+        /// Keeps the array last handed to the native side pinned, so the garbage collector cannot
+        /// move it while the SDK holds its address. It is released when the next array is set.
+        /// </summary>
+        private System.Runtime.InteropServices.GCHandle _ADArrayHandle;
         private bool _bAutoReloadPmsOnFltChg = false;
         private bool _bCorrectWithEmiss = false;
         private short _BinSaveContent = 0;
@@ -303,11 +308,15 @@ namespace ZENDENO.DataActivity
             {
                 if (value == null)
                     return;
-                // The pointer comes from the caller's array and the length is passed as an element
-                // count, not bytes. The pointer is kept in the same field the getter reuses, so
-                // the next read replaces it.
-                _ADArrayPtr = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(value, 0);
+                // The pointer comes from the caller's array, pinned until the next set, and the
+                // length is passed as an element count, not bytes. The pointer is kept in the same
+                // field the getter reuses, so the next read replaces it.
+                System.Runtime.InteropServices.GCHandle oldHandle = _ADArrayHandle;
+                _ADArrayHandle = System.Runtime.InteropServices.GCHandle.Alloc(value, System.Runtime.InteropServices.GCHandleType.Pinned);
+                _ADArrayPtr = _ADArrayHandle.AddrOfPinnedObject();
                 IMeasureSDK.put_ADArray(measureID, _ADArrayPtr, value.Length);
+                if (oldHandle.IsAllocated)
+                    oldHandle.Free();
             }
         }
 
@@ -589,16 +598,21 @@ namespace ZENDENO.DataActivity
             }
             set
             {
-                // Same hand-off as ADArray: the address of the first element plus the element
-                // count. Unlike ADArray there is no null check here, so a null value fails on
-                // value.Length.
-                _CurveDataPtr = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement((Array)value, 0);
+                // Same hand-off as ADArray: the address of the pinned first element plus the
+                // element count. Unlike ADArray there is no null check here, so a null value
+                // throws.
+                System.Runtime.InteropServices.GCHandle oldHandle = _CurveDataHandle;
+                _CurveDataHandle = System.Runtime.InteropServices.GCHandle.Alloc(value, System.Runtime.InteropServices.GCHandleType.Pinned);
+                _CurveDataPtr = _CurveDataHandle.AddrOfPinnedObject();
                 IMeasureSDK.put_CurveData(measureID, _CurveDataPtr, value.Length);
+                if (oldHandle.IsAllocated)
+                    oldHandle.Free();
             }
         }
         /// <summary>
         /// This field is shared by the CurveData getter and setter in the same way as _ADArrayPtr.
         /// </summary>
         IntPtr _CurveDataPtr = IntPtr.Zero;
+        System.Runtime.InteropServices.GCHandle _CurveDataHandle;
     }
 }

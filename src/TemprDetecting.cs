@@ -825,8 +825,7 @@ namespace ZENDENO.DataActivity
                  point2.X, point2.Y, t2, ad2,
                  point3.X, point3.Y, t3, ad3,
                  black_x, black_y, blacktemp_fact, IMeasure.BlackBodyT, blacktempdiff_fact, ad4, t4);
-                // Only device IDs 1 and 2 choose a folder. Any other ID keeps whatever folder was
-                // chosen last, which is an empty string before the first choice.
+                // Each device ID has its own folder.
                 if (_IRDetector.device.DevID == 1)
                 {
                     diretory = @"E:\log\1";
@@ -834,6 +833,10 @@ namespace ZENDENO.DataActivity
                 else if (_IRDetector.device.DevID == 2)
                 {
                     diretory = @"E:\log\2";
+                }
+                else
+                {
+                    diretory = @"E:\log\" + _IRDetector.device.DevID;
                 }
 
                 if (!Directory.Exists(diretory))
@@ -1605,13 +1608,12 @@ namespace ZENDENO.DataActivity
         }
 
         /// <summary>
-        /// This shares the list object rather than copying it. Until ClearRECTTempreture detaches
-        /// FD_RectTempreList, additions through AddMeasureFaceRECT also appear in
-        /// TD_RectTempreList.
+        /// This copies the list, so ClearRECTTempreture and later additions through
+        /// AddMeasureFaceRECT leave TD_RectTempreList alone. With no list it becomes empty.
         /// </summary>
         public void SetMeasureFaceRECT()
         {
-            TD_RectTempreList = FD_RectTempreList;
+            TD_RectTempreList = new List<RECTTempr>(FD_RectTempreList ?? new List<RECTTempr>());
         }
         /// <summary>
         /// Setting the field to null detaches the FD list while TD_RectTempreList keeps its
@@ -2037,8 +2039,12 @@ namespace ZENDENO.DataActivity
 
             Queue<PointEx> VectorSPoint = new Queue<PointEx>();
             VectorSPoint.Enqueue(seed_point);
-            areaPixType[seed_point.Y * nWidth + seed_point.X] = 0x00;
+            areaPixType[seed_point.Y * nWidth + seed_point.X] = 0xFF;
             seed_PointValue = pus_src[seed_point.Y * nWidth + seed_point.X];
+            // The seed is the first extreme, so a lone pixel still gives its own value.
+            hightemperc = lowtemperc = (short)seed_PointValue;
+            maindot_x = seed_point.X;
+            maindot_y = seed_point.Y;
 
             int _MAX_STACK_POINTS1 = _MAX_STACK_POINTS*2;
             // The centroid is accumulated into the values the caller passes in, so the caller must
@@ -2334,12 +2340,17 @@ namespace ZENDENO.DataActivity
                                     tpMinTempr.Pt.X = tpMinTempr.Pt.Y = tpMinTempr.ADValue = 0;
                                     int iAreaObjectNum = 0;
                                     int iAreaSumAdref = 0;
-                                    // The native call receives raw addresses of managed arrays
-                                    // that are not pinned here. It also gets no image size, so it
-                                    // must assume the Y16 dimensions itself.
-                                    RegionGrow(Marshal.UnsafeAddrOfPinnedArrayElement(pAdArray, 0), ref ptSeed,
-                                        ref ptLowCentroid, ref tpMinTempr, ref iAreaObjectNum, ref iAreaSumAdref,
-                                        Marshal.UnsafeAddrOfPinnedArrayElement(_arrLowTemprFlag, 0));
+                                    // The native call receives the addresses of both arrays,
+                                    // pinned for the call. It gets no image size, so it must
+                                    // assume the Y16 dimensions itself.
+                                    unsafe
+                                    {
+                                        fixed (short* pAd = pAdArray)
+                                        fixed (byte* pFlag = _arrLowTemprFlag)
+                                            RegionGrow((IntPtr)pAd, ref ptSeed,
+                                                ref ptLowCentroid, ref tpMinTempr, ref iAreaObjectNum, ref iAreaSumAdref,
+                                                (IntPtr)pFlag);
+                                    }
 
                                     // A region whose centroid falls on a shielded pixel is
                                     // ignored.
@@ -2404,12 +2415,11 @@ namespace ZENDENO.DataActivity
                 }
             }
             TimeSpan time1 = oldtime - DateTime.Now;
-            // The full fixed-size arrays are sorted, including unused slots, so the order depends
-            // on the TemprLinkedArea comparison. The cursor builders then take the leading
-            // entries.
-            Array.Sort(_HighTLinkedArea);
+            // Only the slots filled in this frame are sorted, so slots left from earlier frames
+            // never reach the leading entries that the cursor builders take.
+            Array.Sort(_HighTLinkedArea, 0, _HighTemprAreaNum);
             if (IsOpenAlarm_LT)
-                Array.Sort(_arrLowTemprArea);
+                Array.Sort(_arrLowTemprArea, 0, _LowTemprAreaNum);
             return;
         }
 
@@ -2550,7 +2560,7 @@ namespace ZENDENO.DataActivity
                 }
             }
             TimeSpan time1 = oldtime - DateTime.Now;
-            Array.Sort(_HighTLinkedArea);
+            Array.Sort(_HighTLinkedArea, 0, _HighTemprAreaNumEX);
             return;
         }
         public int _HighTemprAreaNumEX = 0;

@@ -34,12 +34,16 @@ namespace ZENDENO.DataActivity
             {
                 _Y16InputData = value;
                 // At most five frames wait; the oldest is dropped first so the filter thread keeps
-                // up with the newest data.
-                if (_Y16Queue.Count == 5)
+                // up with the newest data. The queue is shared with the filter thread, so it is
+                // only touched under its own lock.
+                lock (_Y16Queue)
                 {
-                    _Y16Queue.Dequeue();
+                    if (_Y16Queue.Count == 5)
+                    {
+                        _Y16Queue.Dequeue();
+                    }
+                    _Y16Queue.Enqueue(_Y16InputData);
                 }
-                _Y16Queue.Enqueue(_Y16InputData);
             }
         }
 
@@ -66,7 +70,9 @@ namespace ZENDENO.DataActivity
             {
                 if (_Y16Queue.Count != 0)
                 {
-                    short[] data = _Y16Queue.Dequeue();
+                    short[] data;
+                    lock (_Y16Queue)
+                        data = _Y16Queue.Dequeue();
                     // Row 0 of the buffer is skipped and copied back untouched, so only the
                     // Y16Height image rows are filtered.
                     Array.Copy(data, StaticVaries.Y16Width, _Y16NoParamline, 0, _Y16NoParamline.Length);

@@ -52,8 +52,8 @@ namespace ZENDENO.DataActivity
         private byte[] CMD_FpgaUpgrade_Fail = new byte[] { 0x55, 0xAA, 0x01, 0xA1, 0xA0, 0xF0 };
         private string line_fpga;
         /// <summary>
-        /// This is the index into info_fpga for the text handed to OnFpgaUpdate. 0 accompanies
-        /// success and the start acknowledgement.
+        /// This is the code handed to OnFpgaUpdate; code n carries the info_fpga text at index
+        /// n - 1. 0 accompanies success and the start acknowledgement, with no text.
         /// </summary>
         private int status_CallBK_fpga = 0;
         /// <summary>
@@ -180,10 +180,10 @@ namespace ZENDENO.DataActivity
             {
                 if (this.OnFpgaUpdate != null)
                 {
-                    // Codes 0 to 8 carry the info_fpga text at the same index; any higher code
-                    // gets null.
-                    if (status_CallBK_fpga < info_fpga.Length)
-                        this.OnFpgaUpdate(status_CallBK_fpga, info_fpga[status_CallBK_fpga]);
+                    // Codes 1 to 9 carry the info_fpga text at the index one lower; 0 and any
+                    // higher code get null.
+                    if (status_CallBK_fpga > 0 && status_CallBK_fpga <= info_fpga.Length)
+                        this.OnFpgaUpdate(status_CallBK_fpga, info_fpga[status_CallBK_fpga - 1]);
                     else
                         this.OnFpgaUpdate(status_CallBK_fpga, null);
                 }
@@ -352,10 +352,10 @@ namespace ZENDENO.DataActivity
             i = 0;
             j = 0;
 
-            // A file with no lines reports code 3.
+            // A file with no lines reports code 2.
             if (nLineCnt_fpga < 1)
             {
-                status_CallBK_fpga = 3;
+                status_CallBK_fpga = 2;
                 status_Upgrade_fpga = 0;
                 processFpgaCallback();
 
@@ -387,13 +387,13 @@ namespace ZENDENO.DataActivity
                             // Each line is one 32-bit hex word. Values with the top bit set come
                             // back negative from ToInt32 and keep their bits through the cast. Any
                             // line ToInt32 rejects, including an empty or over-long one, throws
-                            // and aborts with code 2.
+                            // and aborts with code 3.
                             value = (UInt32)System.Convert.ToInt32(line_fpga, 16);
                         }
                         catch (Exception e)
                         {
                             Console.WriteLine(e.ToString());
-                            status_CallBK_fpga = 2;
+                            status_CallBK_fpga = 3;
                             status_Upgrade_fpga = 0;
                             processFpgaCallback();
                             IsFileContentWrong_fpga = true;
@@ -668,8 +668,8 @@ namespace ZENDENO.DataActivity
         {
             byte[] data = new byte[] { 0x55, 0xAA, 0x05, 0xA1, 0x00, 0x0B, 0x00, 0x00, 0x00, 0xF0 };
 
-            data[6] = (byte)(b / 256);
-            data[7] = (byte)(b % 256);
+            data[6] = (byte)(b >> 8);
+            data[7] = (byte)b;
             data[8] = (byte)(data[2] ^ data[3] ^ data[4] ^ data[5] ^ data[6] ^ data[7]);
             netserial.WriteData(data);
             return 0;
@@ -680,8 +680,8 @@ namespace ZENDENO.DataActivity
         {
             byte[] data = new byte[] { 0x55, 0xAA, 0x05, 0xA1, 0x01, 0x06, 0x00, 0x00, 0x00, 0xF0 };
 
-            data[6] = (byte)(b / 256);
-            data[7] = (byte)(b % 256);
+            data[6] = (byte)(b >> 8);
+            data[7] = (byte)b;
             data[8] = (byte)(data[2] ^ data[3] ^ data[4] ^ data[5] ^ data[6] ^ data[7]);
             netserial.WriteData(data);
             return 0;

@@ -31,6 +31,9 @@ namespace ZENDENO.DataActivity.Tests
                 channel.ir_shutter_switch(1);
                 IPEndPoint from = null;
                 Assert.Equal(new byte[] { 0x55, 0xAA, 0x05, 0x01, 0x00, 0x12, 0x00, 0x01, 0x17, 0xF0 }, peer.Receive(ref from));
+                // A negative correction goes out as its 16-bit two's complement, FF FE for -2.
+                channel.ir_setvsk(-2);
+                Assert.Equal(new byte[] { 0x55, 0xAA, 0x05, 0xA1, 0x00, 0x0B, 0xFF, 0xFE, 0xAE, 0xF0 }, peer.Receive(ref from));
             }
         }
 
@@ -45,6 +48,7 @@ namespace ZENDENO.DataActivity.Tests
             // What the camera and UI threads saw, asserted on this thread after they end.
             byte startCommand = 0;
             bool upgradeStarted = false;
+            string successText = "";
             using (UdpClient peer = Peer())
             {
                 Thread camera = new Thread(() =>
@@ -63,7 +67,7 @@ namespace ZENDENO.DataActivity.Tests
                 Thread ui = new Thread(() =>
                 {
                     TransparentChannelNet channel = new TransparentChannelNet("127.0.0.1", 4950, 0);
-                    channel.OnFpgaUpdate += (status, info) => { lock (codes) codes.Add(status); };
+                    channel.OnFpgaUpdate += (status, info) => { lock (codes) { codes.Add(status); if (status == 0) successText = info; } };
                     upgradeStarted = channel.FPGAUpgrade(file);
                     // The host's UI thread pumps the dispatcher that ticks the chunk sender.
                     DispatcherFrame frame = new DispatcherFrame();
@@ -90,6 +94,7 @@ namespace ZENDENO.DataActivity.Tests
                 Assert.Equal(0xA1, startCommand);
                 Assert.Equal(upload, received.ToArray());
                 Assert.Equal(new[] { 4, 0 }, codes);
+                Assert.Null(successText);
                 IPEndPoint sender = null;
                 Assert.Equal(new byte[] { 1, 2, 3 }, peer.Receive(ref sender));
             }
@@ -101,9 +106,11 @@ namespace ZENDENO.DataActivity.Tests
         {
             TransparentChannelNet channel = new TransparentChannelNet("127.0.0.1", 4950, 0);
             int code = -1;
-            channel.OnFpgaUpdate += (status, info) => code = status;
+            string text = null;
+            channel.OnFpgaUpdate += (status, info) => { code = status; text = info; };
             Assert.False(channel.FPGAUpgrade(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".hex")));
             Assert.Equal(1, code);
+            Assert.Equal("File Noe Exist", text);
         }
     }
 

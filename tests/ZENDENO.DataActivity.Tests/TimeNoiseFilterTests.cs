@@ -41,5 +41,19 @@ namespace ZENDENO.DataActivity.Tests
             short blended = WaitOutput(filter, o => o[pixel] != 1000)[pixel];
             Assert.InRange(blended, 1002, 1004);
         }
+
+        [Fact]
+        public void FramesSetWhileTheFilterRunsKeepItRunning()
+        {
+            TimeNoiseFilter filter = new TimeNoiseFilter();
+            int pixel = StaticVaries.Y16Width * 10 + 10;
+            short[] frame = Frame(1000);
+            DateTime end = DateTime.Now.AddSeconds(2);
+            while (DateTime.Now < end)
+                filter.Y16InputData = frame;
+
+            filter.Y16InputData = Frame(3000);
+            Assert.NotEqual(1000, WaitOutput(filter, o => o[pixel] != 1000)[pixel]);
+        }
     }
 }
