@@ -830,10 +830,14 @@ namespace ZENDENO.DataActivity
                         }
                         if (index != 0)
                         {
+                            result.status = "0";
+                            result.message = "接收成功";
                             this.HttpSetAlarmOpenOrCloseEvent(_SWData.OpenAlarmFlag, _SWData.OpenLowAlarmFlag, index);
                         }
                         else
                         {
+                            result.status = "1";
+                            result.message = "接收失败";
                         }
                     }
                 }
@@ -870,9 +874,13 @@ namespace ZENDENO.DataActivity
                     if (index != 0)
                     {
                         this.HttpSetHighAlarmRangeEvent(_HighAlarmRange.HighAlarmTemp_L, _HighAlarmRange.HighAlarmTemp_H, index);
+                        result.status = "0";
+                        result.message = "接收成功";
                     }
                     else
                     {
+                        result.status = "1";
+                        result.message = "接收失败";
                     }
                 }
 
@@ -911,11 +919,13 @@ namespace ZENDENO.DataActivity
                     {
                         
                         this.HttpSetLowAlarmRangeEvent(_LowAlarmRange.LowAlarmTemp_L, _LowAlarmRange.LowAlarmTemp_H, index);
-                        
+                        result.status = "0";
+                        result.message = "接收成功";
                     }
                     else
                     {
-                       
+                        result.status = "1";
+                        result.message = "接收失败";
                     }
                 }
 

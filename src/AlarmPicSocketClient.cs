@@ -47,14 +47,16 @@ namespace ZENDENO.DataActivity
             try
             {
                 IPAddress _serverAddress = IPAddress.Parse(_IP);
-                _tcpClient.Connect(_serverAddress, 8006);
+                _tcpClient.Connect(_serverAddress, _Port);
             }
             catch
             {
                 //告警记录服务器未起来
+                _tcpClient.Close();
                 return -1;
             }
-            alarmPicInfo._DeviceName = _LocalName;
+            if (string.IsNullOrEmpty(alarmPicInfo._DeviceName))
+                alarmPicInfo._DeviceName = _LocalName;
             NetworkStream networkStream = _tcpClient.GetStream();
             string head = string.Format("{0};{1};{2};{3};{4};",
                             alarmPicInfo._DeviceNum, //设备编号

@@ -105,14 +105,14 @@ namespace ZENDENO.DataActivity
         byte[] buffer = new byte[1024];
         socket1 = (Socket) ar.AsyncState;
         socket2 = socket1.EndAccept(ar);
+        AsyncCallback callback = new AsyncCallback(this.AcceptCallback);
+        socket1.BeginAccept(callback, (object) socket1);
         socket2.NoDelay = true;
         socket2.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(this.ReceiveCallback), (object) new object[2]
         {
           (object) buffer,
           (object) socket2
         });
-        AsyncCallback callback = new AsyncCallback(this.AcceptCallback);
-        socket1.BeginAccept(callback, (object) socket1);
       }
       catch (Exception ex)
       {
@@ -128,6 +128,8 @@ namespace ZENDENO.DataActivity
         byte[] buffer = new byte[1024];
         socket1 = (Socket) ar.AsyncState;
         socket2 = socket1.EndAccept(ar);
+        AsyncCallback callback = new AsyncCallback(this.AlarmAcceptCallback);
+        socket1.BeginAccept(callback, (object) socket1);
         socket2.NoDelay = true;        
         AlarmPicSocketServer.SocketParam socketParam = new AlarmPicSocketServer.SocketParam();
         socketParam.Handle = socket2;
@@ -148,8 +150,6 @@ namespace ZENDENO.DataActivity
           (object) buffer,
           (object) socket2
         });
-        AsyncCallback callback = new AsyncCallback(this.AlarmAcceptCallback);
-        socket1.BeginAccept(callback, (object) socket1);
       }
       catch (Exception ex)
       {
@@ -289,7 +289,7 @@ namespace ZENDENO.DataActivity
               bitmap.Save((System.IO.Stream) memory, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
           }
-          buffer = memory.GetBuffer();
+          buffer = memory.ToArray();
         }
         int num = bytes1.Length + bytes2.Length + buffer.Length;
         byte[] bytes3 = BitConverter.GetBytes(num);
@@ -331,7 +331,7 @@ namespace ZENDENO.DataActivity
               bitmap.Save((System.IO.Stream) memory, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
           }
-          vlBuffer = memory.GetBuffer();
+          vlBuffer = memory.ToArray();
         }
         byte[] vlLengthBytes = BitConverter.GetBytes(vlBuffer.Length);
         byte[] irBuffer;
@@ -345,7 +345,7 @@ namespace ZENDENO.DataActivity
               bitmap.Save((System.IO.Stream) memory, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
           }
-          irBuffer = memory.GetBuffer();
+          irBuffer = memory.ToArray();
         }
         byte[] irLengthBytes = BitConverter.GetBytes(irBuffer.Length);
         memoryStream.Write(header, 0, header.Length);
@@ -394,7 +394,7 @@ namespace ZENDENO.DataActivity
               bitmap.Save((System.IO.Stream) memory, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
           }
-          vlBuffer = memory.GetBuffer();
+          vlBuffer = memory.ToArray();
         }
         byte[] vlLengthBytes = BitConverter.GetBytes(vlBuffer.Length);
         byte[] irBuffer;
@@ -408,7 +408,7 @@ namespace ZENDENO.DataActivity
               bitmap.Save((System.IO.Stream) memory, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
           }
-          irBuffer = memory.GetBuffer();
+          irBuffer = memory.ToArray();
         }
         byte[] irLengthBytes = BitConverter.GetBytes(irBuffer.Length);
         memoryStream.Write(header, 0, header.Length);
@@ -479,8 +479,11 @@ namespace ZENDENO.DataActivity
         Monitor.Exit(AlarmPicSocketServer.alarmClientSocketListLock);
         if (socketParamList.Count<AlarmPicSocketServer.SocketParam>() <= 0)
           return;
-        foreach (AlarmPicSocketServer.SocketParam item_0 in socketParamList)
-          this.alarmClientSocketList.Remove(item_0);
+        lock (AlarmPicSocketServer.alarmClientSocketListLock)
+        {
+          foreach (AlarmPicSocketServer.SocketParam item_0 in socketParamList)
+            this.alarmClientSocketList.Remove(item_0);
+        }
       }
     }
 
@@ -533,8 +536,11 @@ namespace ZENDENO.DataActivity
         Monitor.Exit(AlarmPicSocketServer.alarmClientSocketListLock);
         if (socketParamList.Count<AlarmPicSocketServer.SocketParam>() <= 0)
           return;
-        foreach (AlarmPicSocketServer.SocketParam item_0 in socketParamList)
-          this.alarmClientSocketList.Remove(item_0);
+        lock (AlarmPicSocketServer.alarmClientSocketListLock)
+        {
+          foreach (AlarmPicSocketServer.SocketParam item_0 in socketParamList)
+            this.alarmClientSocketList.Remove(item_0);
+        }
       }
     }
 

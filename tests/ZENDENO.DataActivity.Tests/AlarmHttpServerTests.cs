@@ -150,8 +150,7 @@ namespace ZENDENO.DataActivity.Tests
             try
             {
                 JObject answer = JObject.Parse(Post(url + "setHighAlarmRange", "{\"HighAlarmTemp_H\":42,\"HighAlarmTemp_L\":37.5,\"DeviceIP\":\"127.0.0.9\"}"));
-                // OnDoPost answers the server's result without setting it: with no device it stays null.
-                Assert.Equal(JTokenType.Null, answer["status"].Type);
+                Assert.Equal("1", (string)answer["status"]);
                 Assert.Equal("", Post(url + "getInfo", ""));
             }
             finally

@@ -33,13 +33,14 @@ namespace ZENDENO.DataActivity.Tests
                 AlarmPicSocketClient.AlarmPicInfo info = new AlarmPicSocketClient.AlarmPicInfo();
                 info._AlarmPic = new Bitmap(16, 16);
                 info._DeviceNum = "7";
+                info._DeviceName = "Gate 1";
                 info._AlarmTemptr = "38.2";
                 info._RecordTime = "10";
 
                 Assert.Equal(1, client.SendAlarmPicToServer(info));
                 Assert.True(received.Wait(5000));
                 byte[] data = received.Result;
-                Assert.StartsWith("7;;38.2;10;", Encoding.UTF8.GetString(data, 0, 1024));
+                Assert.StartsWith("7;Gate 1;38.2;10;", Encoding.UTF8.GetString(data, 0, 1024));
                 Assert.Equal(0xFF, data[1024]);
                 Assert.Equal(0xD8, data[1025]);
             }
