@@ -32,6 +32,10 @@ namespace ZENDENO.DataActivity
                 Console.WriteLine(e1.ToString());
                 return false;
             }
+            finally
+            {
+                ping.Dispose();
+            }
             int nConnectionStat = (res != null && res.Status == System.Net.NetworkInformation.IPStatus.Success) ? 1 : 0;
             return (nConnectionStat == 1);
         }

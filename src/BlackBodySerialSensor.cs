@@ -57,8 +57,8 @@ namespace ZENDENO.DataActivity
         Byte[] getBlackBodyMonitorTemperatureCmd = System.Text.Encoding.ASCII.GetBytes("AA030000000003");
         bool _SerialPortOpened = false;
         /// <summary>
-        /// Only ever set to false here and in Close; the offline event fires when this goes from
-        /// true to false.
+        /// Set true by a valid reply and false by 120 s of silence or by Close; the status event
+        /// fires on each change.
         /// </summary>
         public bool SensorFlag = false;
         #endregion
@@ -412,6 +412,11 @@ namespace ZENDENO.DataActivity
             // msgTime is moved only by a valid reply here, or by a poll in the tick.
             msgTime = DateTime.Now;
             recvTime = DateTime.Now;
+            if (!SensorFlag)
+            {
+                SensorFlag = true;
+                if (OnSensorStatusCallbk != null) OnSensorStatusCallbk(SensorFlag);
+            }
             return true;
         }
         /// <summary>
@@ -438,7 +443,8 @@ namespace ZENDENO.DataActivity
             if (!_SerialPortOpened) return;
             lock (_Com)
             {
-                int n = _Com.BytesToRead;
+                // At most one buffer's worth is read; the rest waits in the port for the next pass.
+                int n = Math.Min(_Com.BytesToRead, databufferMaxlen);
                 byte[] readBuffer = new byte[n];
                 _Com.Read(readBuffer, 0, n);
                 if (!_SerialPortOpened) return;

@@ -5,8 +5,8 @@ namespace ZENDENO.DataActivity
     public class ConnectPing
     {
         /// <summary>
-        /// Sends one ICMP echo and returns true only on Success. millionSecond is not used; the 64
-        /// passed to Send is its timeout in milliseconds.
+        /// Sends one ICMP echo and returns true only on Success. millionSecond is its timeout in
+        /// milliseconds.
         /// </summary>
         public static bool TestNetConnection(string ipAddress, int millionSecond)
         {
@@ -14,12 +14,16 @@ namespace ZENDENO.DataActivity
             PingReply result = null;
             try
             {
-                result = request.Send(ipAddress, 64);
+                result = request.Send(ipAddress, millionSecond);
             }
             catch (SystemException sex)
             {
                 Console.WriteLine(sex.ToString());
                 return false;
+            }
+            finally
+            {
+                request.Dispose();
             }
 
             return (result != null && result.Status == IPStatus.Success) ? true : false;

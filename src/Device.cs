@@ -2528,9 +2528,8 @@ namespace ZENDENO.DataActivity
             }
             #endregion
 
-            // Curve 1 failure is not part of the check, so only curve 2 or config failures produce
-            // a message.
-            if ((!bCurve2DownloadCompleted || !bConfigCompleted) | !bConfigHttpCompleted)
+            // A failed curve or config download produces a message.
+            if ((!bCurve1DownloadCompleted || !bCurve2DownloadCompleted || !bConfigCompleted) | !bConfigHttpCompleted)
             {
                 string strMsg = String.Format("设备{0}下载温度曲线或配置文件失败，请检查！", DevID);
                 System.Windows.Forms.MessageBox.Show(strMsg);

@@ -218,6 +218,9 @@ namespace ZENDENO.DataActivity
                     {
                         IsDirty = true;
                         _DeviceList.Remove(device);
+                        // As in RemoveAllDevice, CurrDev does not outlive its removal.
+                        if (_CurrDev == device)
+                            _CurrDev = null;
                         return true;
                     }
                 }

@@ -123,6 +123,9 @@ namespace ZENDENO.DataActivity
             catch (System.SystemException e)
             {
                 Console.WriteLine("receiveThreadFun" + e.ToString());
+                // The thread ends here, so the next init starts a new one.
+                if (receiveThread == Thread.CurrentThread)
+                    receiveThread = null;
             }
         }
 
@@ -146,6 +149,8 @@ namespace ZENDENO.DataActivity
             if (receiveThread != null)
                 return;
             receiveThread = new Thread(receiveThreadFun);
+            // A background thread, so its blocking receive does not keep the process alive.
+            receiveThread.IsBackground = true;
             receiveThread.Start();
         }
 
@@ -197,9 +202,10 @@ namespace ZENDENO.DataActivity
                 return false;
             else
             {
-                IntPtr structPtr = Marshal.UnsafeAddrOfPinnedArrayElement(buff, 0);
+                GCHandle handle = GCHandle.Alloc(buff, GCHandleType.Pinned);
                 //将byte数组转换为struct结构
-                dev = (tagDeviceInfo)Marshal.PtrToStructure(structPtr, typeof(tagDeviceInfo));
+                dev = (tagDeviceInfo)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(tagDeviceInfo));
+                handle.Free();
                 return true;
             }
         }

@@ -49,7 +49,8 @@ namespace ZENDENO.DataActivity
 
                 // Open failures are swallowed; callers learn of them only from this flag.
                 SerialPortIsOpen = sp.IsOpen;
-                //添加event handler
+                //添加event handler，先移除上次打开时加上的
+                sp.DataReceived -= new SerialDataReceivedEventHandler(sp_DataReceived);
                 sp.DataReceived += new SerialDataReceivedEventHandler(sp_DataReceived);
                 return SerialPortIsOpen;
             }

@@ -448,12 +448,15 @@ namespace ZENDENO.DataActivity
       /// </summary>
       public void Stop()
       {
-          // Frees the shared capture buffer. GetStream and GetVLAlarmPic allocate a new one on
-          // their next call.
-          if (ptrBmp != System.IntPtr.Zero)
+          // Frees the shared capture buffer under the same monitor as the grabs that use it.
+          // GetStream and GetVLAlarmPic allocate a new one on their next call.
+          lock (this)
           {
-              System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrBmp);
-              ptrBmp = System.IntPtr.Zero;
+              if (ptrBmp != System.IntPtr.Zero)
+              {
+                  System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrBmp);
+                  ptrBmp = System.IntPtr.Zero;
+              }
           }
           if (tmrCheckConnectionStatus != null)
           {
@@ -501,11 +504,12 @@ namespace ZENDENO.DataActivity
               {
                   try
                   {
-                      Bitmap bmp = (Bitmap)Image.FromStream(srcStream);
-                      bmp.Save(string.Format("C:\\TmpPic-{0}.jpg", System.DateTime.Now.ToString("yyyyMMdd HHmmss")));
+                      using (Bitmap bmp = (Bitmap)Image.FromStream(srcStream))
+                          bmp.Save(string.Format("C:\\TmpPic-{0}.jpg", System.DateTime.Now.ToString("yyyyMMdd HHmmss")));
                   }
                   catch
                   {
+                      System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrBmp);
                       return;
                   }
                   finally
@@ -514,7 +518,7 @@ namespace ZENDENO.DataActivity
                   }
               }
           }
-          DeleteObject(ptrBmp);
+          System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrBmp);
       }
       #endregion
 
@@ -818,7 +822,8 @@ namespace ZENDENO.DataActivity
               else
               {
                   // A failed preview or login leaves the timer running, so Elapsed retries
-                  // OpenStream every 3 seconds.
+                  // OpenStream every 3 seconds. The login of a failed preview is released first.
+                  Logout();
                   tmrCheckConnectionStatus.Enabled = true;//开启连接检查机制
               }
           }
@@ -1680,7 +1685,7 @@ namespace ZENDENO.DataActivity
           }
           else return null;
           DeleteObject(ptrBmp);
-          return _BmpFrameData;
+          return _AlarmBmpFrameData;
       }
       [DllImport("gdi32.dll")]
       protected static extern bool DeleteObject(IntPtr hObject);
