@@ -216,7 +216,7 @@ namespace ZENDENO.DataActivity
 
             // Draws the current time, not AlarmTime, in red at (20, 30). The text is drawn into
             // _VLBmp itself, so each call adds another stamp.
-            gp.DrawString(DateTime.Now.ToString("yyyyMMdd HH:mm:ss"), _VLFont, new SolidBrush(Color.Red), 20, 30);
+            gp.DrawString(DateTime.Now.ToString("yyyyMMdd HH:mm:ss"), _VLFont, Brushes.Red, 20, 30);
             gp.Dispose();
         }
         /// <summary>
@@ -239,7 +239,7 @@ namespace ZENDENO.DataActivity
             }
             // Draws at (10, 10) with the small font so the text fits in the top-left corner of the
             // infrared image.
-            gp.DrawString(DateTime.Now.ToString("yyyyMMdd HH:mm:ss"), _IRFont, new SolidBrush(Color.Red), 10, 10);
+            gp.DrawString(DateTime.Now.ToString("yyyyMMdd HH:mm:ss"), _IRFont, Brushes.Red, 10, 10);
             gp.Dispose();
         }
         public Bitmap IRBmp
@@ -361,7 +361,7 @@ namespace ZENDENO.DataActivity
                     gp = Graphics.FromImage(value);
 
                 }
-                gp.DrawString(DateTime.Now.ToString("yyyyMMdd HH:mm:ss"), _VLFont, new SolidBrush(Color.Red), 20, 30);
+                gp.DrawString(DateTime.Now.ToString("yyyyMMdd HH:mm:ss"), _VLFont, Brushes.Red, 20, 30);
                 gp.Dispose();
                 
                 _NoCursorVLBmp = value;

@@ -28,10 +28,11 @@ namespace ZENDENO.DataActivity
       set
       {
         _IR = value;
-        // With three queued, the oldest is dropped before adding, keeping the queue at three.
+        // With three queued, the oldest is dropped and disposed before adding, keeping the queue
+        // at three.
         if (_IRFrameQueue.Count > 2)
         {
-          _IRFrameQueue.Dequeue();
+          _IRFrameQueue.Dequeue().Dispose();
         }
         _IRFrameQueue.Enqueue(_IR);
       }
@@ -66,7 +67,7 @@ namespace ZENDENO.DataActivity
         _VL = value;
         if (_VLFrameQueue.Count > 2)
         {
-          _VLFrameQueue.Dequeue();
+          _VLFrameQueue.Dequeue().Dispose();
         }
         _VLFrameQueue.Enqueue(_VL);
       }

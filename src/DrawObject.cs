@@ -160,10 +160,12 @@ namespace ZENDENO.DataActivity
                 float fHeight = graphics.MeasureString(temp, _Font).Height;
                 if (VideoType.VL == _VideoType)
                 {
-                    graphics.DrawLine(new Pen(cCross, _PenSize), ptDraw.X + _CrossCenterOffset, ptDraw.Y, ptDraw.X + _CrossLength, ptDraw.Y);
-                    graphics.DrawLine(new Pen(cCross, _PenSize), ptDraw.X - _CrossCenterOffset, ptDraw.Y, ptDraw.X - _CrossLength, ptDraw.Y);
-                    graphics.DrawLine(new Pen(cCross, _PenSize), ptDraw.X, ptDraw.Y + _CrossCenterOffset, ptDraw.X, ptDraw.Y + _CrossLength);
-                    graphics.DrawLine(new Pen(cCross, _PenSize), ptDraw.X, ptDraw.Y - _CrossCenterOffset, ptDraw.X, ptDraw.Y - _CrossLength);
+                    Pen CrossPen = new Pen(cCross, _PenSize);
+                    graphics.DrawLine(CrossPen, ptDraw.X + _CrossCenterOffset, ptDraw.Y, ptDraw.X + _CrossLength, ptDraw.Y);
+                    graphics.DrawLine(CrossPen, ptDraw.X - _CrossCenterOffset, ptDraw.Y, ptDraw.X - _CrossLength, ptDraw.Y);
+                    graphics.DrawLine(CrossPen, ptDraw.X, ptDraw.Y + _CrossCenterOffset, ptDraw.X, ptDraw.Y + _CrossLength);
+                    graphics.DrawLine(CrossPen, ptDraw.X, ptDraw.Y - _CrossCenterOffset, ptDraw.X, ptDraw.Y - _CrossLength);
+                    CrossPen.Dispose();
                     // VL placement. The visible picture is VLShowWidth wide and centred in the
                     // bitmap, so half the spare width is a margin on each side. The label flips to
                     // the left of the point when it would run into the right margin. Example:
@@ -290,7 +292,7 @@ namespace ZENDENO.DataActivity
             ptDraw.Y = tps[0].Pt.Y;
             // A negative corner marks "no face". The method returns before any pen or brush is
             // made.
-            if (ptDraw.X < 0 || ptDraw.Y < 0) return;
+            if (ptDraw.X < 0 || ptDraw.Y < 0) { graphics.Dispose(); return; }
             cTemperature = tps[0].TemperatureColor;
             cFont = tps[0].FontColor;
             cCross = tps[0].CrossColor;
@@ -384,6 +386,10 @@ namespace ZENDENO.DataActivity
             }
 
             #endregion
+            CrossPen.Dispose();
+            BrushFont.Dispose();
+            CrossW.Dispose();
+            graphics.Dispose();
         }
         /// <summary>
         /// 自定义绘
@@ -805,12 +811,17 @@ namespace ZENDENO.DataActivity
                 ptDraw.X = (int)point.X;
                 ptDraw.Y = (int)point.Y;
 
-                // The crosshair and label colours are not set in this overload. They are whatever
-                // the last call on this instance left in cCross, cTemperature and cFont.
-                graphics.DrawLine(new Pen(cCross, _PenSize), ptDraw.X + _CrossCenterOffset, ptDraw.Y, ptDraw.X + _CrossLength, ptDraw.Y);
-                graphics.DrawLine(new Pen(cCross, _PenSize), ptDraw.X - _CrossCenterOffset, ptDraw.Y, ptDraw.X - _CrossLength, ptDraw.Y);
-                graphics.DrawLine(new Pen(cCross, _PenSize), ptDraw.X, ptDraw.Y + _CrossCenterOffset, ptDraw.X, ptDraw.Y + _CrossLength);
-                graphics.DrawLine(new Pen(cCross, _PenSize), ptDraw.X, ptDraw.Y - _CrossCenterOffset, ptDraw.X, ptDraw.Y - _CrossLength);
+                // Fixed colours, as for the pointer text: a white crosshair and box, black text.
+                cTemperature = Color.White;
+                cFont = Color.Black;
+                cCross = Color.White;
+                Pen CrossPen = new Pen(cCross, _PenSize);
+                SolidBrush BrushTemperature = new SolidBrush(cTemperature);
+                SolidBrush BrushFont = new SolidBrush(cFont);
+                graphics.DrawLine(CrossPen, ptDraw.X + _CrossCenterOffset, ptDraw.Y, ptDraw.X + _CrossLength, ptDraw.Y);
+                graphics.DrawLine(CrossPen, ptDraw.X - _CrossCenterOffset, ptDraw.Y, ptDraw.X - _CrossLength, ptDraw.Y);
+                graphics.DrawLine(CrossPen, ptDraw.X, ptDraw.Y + _CrossCenterOffset, ptDraw.X, ptDraw.Y + _CrossLength);
+                graphics.DrawLine(CrossPen, ptDraw.X, ptDraw.Y - _CrossCenterOffset, ptDraw.X, ptDraw.Y - _CrossLength);
                 // maxT is formatted with its default float text, not one decimal, so 36.54 shows
                 // as "36.54℃".
                 string sTemperature = string.Format("{0}℃", maxT);
@@ -823,7 +834,7 @@ namespace ZENDENO.DataActivity
                     {
                         if (ptDraw.Y < 15 + fHeight)
                         {
-                            graphics.FillRectangle(new SolidBrush(cTemperature), ptDraw.X - 15 - fWidth, ptDraw.Y + 15, fWidth, fHeight);
+                            graphics.FillRectangle(BrushTemperature, ptDraw.X - 15 - fWidth, ptDraw.Y + 15, fWidth, fHeight);
                             /*开新矩形*/
                             RectangleF drawRect = new RectangleF(ptDraw.X - 15 - fWidth, ptDraw.Y + 15, fWidth, fHeight);
                             drawRect.X = ptDraw.X - 15 - fWidth;
@@ -834,40 +845,40 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y + 15;
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(sTemperature, _Font, new SolidBrush(cFont), drawRect, stringFormat);
+                            graphics.DrawString(sTemperature, _Font, BrushFont, drawRect, stringFormat);
                         }
                         else
                         {
-                            graphics.FillRectangle(new SolidBrush(cTemperature), ptDraw.X - 15 - fWidth, ptDraw.Y - (15 + fHeight), fWidth, fHeight);
+                            graphics.FillRectangle(BrushTemperature, ptDraw.X - 15 - fWidth, ptDraw.Y - (15 + fHeight), fWidth, fHeight);
                             RectangleF drawRect = new RectangleF(ptDraw.X - 15 - fWidth, ptDraw.Y - (15 + fHeight), fWidth, fHeight);
                             drawRect.X = ptDraw.X - 15 - fWidth;
                             drawRect.Y = ptDraw.Y - (15 + fHeight);
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(sTemperature, _Font, new SolidBrush(cFont), drawRect, stringFormat);
+                            graphics.DrawString(sTemperature, _Font, BrushFont, drawRect, stringFormat);
                         }
                     }
                     else
                     {
                         if (ptDraw.Y < 15 + fHeight)
                         {
-                            graphics.FillRectangle(new SolidBrush(cTemperature), ptDraw.X + 15, ptDraw.Y + 15, fWidth, fHeight);
+                            graphics.FillRectangle(BrushTemperature, ptDraw.X + 15, ptDraw.Y + 15, fWidth, fHeight);
                             RectangleF drawRect = new RectangleF(ptDraw.X + 15, ptDraw.Y + 15, fWidth, fHeight);
                             drawRect.X = ptDraw.X + 15;
                             drawRect.Y = ptDraw.Y + 15;
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(sTemperature, _Font, new SolidBrush(cFont), drawRect, stringFormat);
+                            graphics.DrawString(sTemperature, _Font, BrushFont, drawRect, stringFormat);
                         }
                         else
                         {
-                            graphics.FillRectangle(new SolidBrush(cTemperature), ptDraw.X + 15, ptDraw.Y - (15 + fHeight), fWidth, fHeight);
+                            graphics.FillRectangle(BrushTemperature, ptDraw.X + 15, ptDraw.Y - (15 + fHeight), fWidth, fHeight);
                             RectangleF drawRect = new RectangleF(ptDraw.X + 15, ptDraw.Y - (15 + fHeight), fWidth, fHeight);
                             drawRect.X = ptDraw.X + 15;
                             drawRect.Y = ptDraw.Y - (15 + fHeight);
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(sTemperature, _Font, new SolidBrush(cFont), drawRect, stringFormat);
+                            graphics.DrawString(sTemperature, _Font, BrushFont, drawRect, stringFormat);
                         }
                     }
                 }
@@ -876,9 +887,9 @@ namespace ZENDENO.DataActivity
                     // IR placement, flipping left at the bitmap's right edge.
                     if (bmp.Width - ptDraw.X < fWidth + 4)
                     {
-                        if (ptDraw.Y < 8 + fHeight)
+                        if (ptDraw.Y < 4 + fHeight)
                         {
-                            graphics.FillRectangle(new SolidBrush(cTemperature), ptDraw.X - 4 - fWidth, ptDraw.Y + 4, fWidth, fHeight);
+                            graphics.FillRectangle(BrushTemperature, ptDraw.X - 4 - fWidth, ptDraw.Y + 4, fWidth, fHeight);
                             /*开新矩形*/
                                                 
                             RectangleF drawRect = new RectangleF(ptDraw.X - 4 - fWidth, ptDraw.Y + 4, fWidth, fHeight);
@@ -886,26 +897,26 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y + 4;
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(sTemperature, _Font, new SolidBrush(cFont), drawRect, stringFormat);
+                            graphics.DrawString(sTemperature, _Font, BrushFont, drawRect, stringFormat);
                         }
                         else
                         {
-                            graphics.FillRectangle(new SolidBrush(cTemperature), ptDraw.X - 4 - fWidth, ptDraw.Y - (4 + fHeight), fWidth, fHeight);
+                            graphics.FillRectangle(BrushTemperature, ptDraw.X - 4 - fWidth, ptDraw.Y - (4 + fHeight), fWidth, fHeight);
                             RectangleF drawRect = new RectangleF(ptDraw.X - 4 - fWidth, ptDraw.Y - (4 + fHeight), fWidth, fHeight);
                             drawRect.X = ptDraw.X - 4 - fWidth;
                             drawRect.Y = ptDraw.Y - (4 + fHeight);
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(sTemperature, _Font, new SolidBrush(cFont), drawRect, stringFormat);
+                            graphics.DrawString(sTemperature, _Font, BrushFont, drawRect, stringFormat);
                         }
                     }
                     else
                     {
                         if (ptDraw.Y < 4 + fHeight)
                         {
-                            graphics.FillRectangle(new SolidBrush(cTemperature), ptDraw.X + 4, ptDraw.Y + 4, fWidth, fHeight);
+                            graphics.FillRectangle(BrushTemperature, ptDraw.X + 4, ptDraw.Y + 4, fWidth, fHeight);
                             RectangleF drawRect = new RectangleF(ptDraw.X + 4, ptDraw.Y + 4, fWidth, fHeight);
-                            graphics.DrawString(sTemperature, _Font, new SolidBrush(cFont), drawRect, stringFormat);
+                            graphics.DrawString(sTemperature, _Font, BrushFont, drawRect, stringFormat);
                             drawRect.X = ptDraw.X - 15 - fWidth;
                             drawRect.Y = ptDraw.Y + 15;
                             drawRect.Width = fWidth;
@@ -913,18 +924,22 @@ namespace ZENDENO.DataActivity
                         }
                         else
                         {
-                            graphics.FillRectangle(new SolidBrush(cTemperature), ptDraw.X + 4, ptDraw.Y - (4 + fHeight), fWidth, fHeight);
+                            graphics.FillRectangle(BrushTemperature, ptDraw.X + 4, ptDraw.Y - (4 + fHeight), fWidth, fHeight);
                             RectangleF drawRect = new RectangleF(ptDraw.X + 4, ptDraw.Y - (4 + fHeight), fWidth, fHeight);
                             drawRect.X = ptDraw.X + 4;
                             drawRect.Y = ptDraw.Y - (4 + fHeight);
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(sTemperature, _Font, new SolidBrush(cFont), drawRect, stringFormat);
+                            graphics.DrawString(sTemperature, _Font, BrushFont, drawRect, stringFormat);
                         }
                     }
                 }
                 #endregion
+                CrossPen.Dispose();
+                BrushTemperature.Dispose();
+                BrushFont.Dispose();
             }
+            graphics.Dispose();
         }
 
     }

@@ -106,6 +106,9 @@ namespace ZENDENO.DataActivity
         [DllImport("gdi32.dll")]
         public static extern bool DeleteDC(IntPtr hscrdc);//删除设备环境函数
 
+        [DllImport("user32.dll")]
+        public static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
+
         private static bool GetThumbnailImageAbortCallBack()
         {
             return true;
@@ -129,8 +132,10 @@ namespace ZENDENO.DataActivity
             Graphics _MergeGraphics = Graphics.FromImage(_MergeBitmap);
             try
             {
-                _MergeGraphics.DrawImage(GetThumbnailImage(_Bmp1, _ImageWidth, _ImageHeight), new Point(0, 0));
-                _MergeGraphics.DrawImage(GetThumbnailImage(_Bmp2, _ImageWidth, _ImageHeight), new Point(_ImageWidth, 0));
+                using (Bitmap _Thumb1 = GetThumbnailImage(_Bmp1, _ImageWidth, _ImageHeight))
+                    _MergeGraphics.DrawImage(_Thumb1, new Point(0, 0));
+                using (Bitmap _Thumb2 = GetThumbnailImage(_Bmp2, _ImageWidth, _ImageHeight))
+                    _MergeGraphics.DrawImage(_Thumb2, new Point(_ImageWidth, 0));
                 _MergeGraphics.Dispose();
             }
             catch (SystemException)
@@ -708,10 +713,9 @@ namespace ZENDENO.DataActivity
                     //灰度转换公式是，g=r*0.299 +  g*0.587  + b*0.114，相应的地址按照xy的方法计算，最后取值为char8位。
                     grayscale = (byte)(srcValues[y * srcData.Stride + rgb + 2] * 0.299 + srcValues[y*srcData.Stride+rgb + 1] * 0.587 +
                         srcValues[y*srcData.Stride+rgb] * 0.114);
-                    // Only the first width bytes of each row are overwritten with single grey
-                    // bytes, and the rest keep the cloned colour data. The result is a 24bpp
+                    // The grey value goes into all three bytes of the pixel. The result is a 24bpp
                     // bitmap and not an 8-bit indexed one.
-                    grayValues[y*grayData.Stride+x] = (byte)grayscale;//这一步相当于把 grayValues 中的数据变成灰度了
+                    grayValues[y*grayData.Stride+rgb] = grayValues[y*grayData.Stride+rgb+1] = grayValues[y*grayData.Stride+rgb+2] = (byte)grayscale;//这一步相当于把 grayValues 中的数据变成灰度了
                 }
             }
             Marshal.Copy(grayValues, 0, ptrGray, ndGray);
@@ -874,6 +878,10 @@ namespace ZENDENO.DataActivity
                         tempTarget[1] = tempSource[1];
                         if (!bitsPerPixelIn16)
                             tempTarget[2] = tempSource[2];
+                        // The output is 32bpp ARGB: an alpha source keeps its alpha, any other is
+                        // opaque.
+                        if (outputPixelSize == 4)
+                            tempTarget[3] = originalFormat == PixelFormat.Format32bppArgb ? tempSource[3] : (byte)255;
 
                         // 16位（包括 565和555）的像素宽度为2，32位（24位真彩色）的像素宽度为3
                         tempTarget = tempTarget + outputPixelSize;
@@ -950,7 +958,8 @@ namespace ZENDENO.DataActivity
                 // The outer Bitmap copies the decoded image, so the result does not depend on the
                 // stream. GDI+ needs the stream to stay open for the life of a bitmap loaded from
                 // it.
-                return new Bitmap(new Bitmap(ms));
+                using (Bitmap decoded = new Bitmap(ms))
+                    return new Bitmap(decoded);
             }
             catch (ArgumentNullException ex)
             {
@@ -1126,12 +1135,12 @@ namespace ZENDENO.DataActivity
             Bitmap image = Image.FromHbitmap(hbitmap);
             // Image.FromHbitmap makes its own GDI+ bitmap from the handle, so the window DC and
             // the GDI bitmap can be released here while the returned Bitmap stays usable; hscrdc
-            // comes from GetWindowDC.
-            DeleteDC(hscrdc);
+            // comes from GetWindowDC, so it is released, not deleted.
+            ReleaseDC(hWnd, hscrdc);
+            // delete memory device context, which releases the bitmap selected into it
+            DeleteDC(hmemdc);
             // delete bitmap handle
             DeleteObject(hbitmap);
-            // delete memory device context
-            DeleteDC(hmemdc);
             return image;
         }
 

@@ -51,5 +51,14 @@ namespace ZENDENO.DataActivity.Tests
             Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(106, 9).ToArgb());
             Assert.True(IsBlack(bmp.GetPixel(106, 1)));
         }
+
+        [Fact]
+        public void MaxTemperatureIsDrawnInItsOwnColoursOnANewInstance()
+        {
+            Bitmap bmp = Black();
+            new DrawObject(VideoType.IR).Drawing(bmp, new System.Windows.Point(50, 80), 37.5f);
+            Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(58, 80).ToArgb());
+            Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(55, 62).ToArgb());
+        }
     }
 }

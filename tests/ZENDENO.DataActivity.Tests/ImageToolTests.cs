@@ -41,6 +41,20 @@ namespace ZENDENO.DataActivity.Tests
         }
 
         [Fact]
+        public void GreyAndLowThumbnailKeepWholePixels()
+        {
+            // Grey 0.299 R + 0.587 G + 0.114 B in every byte of the pixel: red gives 76, blue 29.
+            Bitmap grey = ImageTool.RGB2Gray(TwoColours(10, 4, Color.Red, Color.Blue));
+            Assert.Equal(Color.FromArgb(76, 76, 76).ToArgb(), grey.GetPixel(1, 1).ToArgb());
+            Assert.Equal(Color.FromArgb(29, 29, 29).ToArgb(), grey.GetPixel(8, 2).ToArgb());
+
+            Bitmap source = new Bitmap(40, 20, PixelFormat.Format24bppRgb);
+            using (Graphics g = Graphics.FromImage(source))
+                g.Clear(Color.Red);
+            Assert.Equal(Color.Red.ToArgb(), ImageTool.ThumbnailLow(source, new Size(20, 10)).GetPixel(5, 5).ToArgb());
+        }
+
+        [Fact]
         public void MergePutsTheImagesSideBySide()
         {
             Bitmap merged = ImageTool.MergeImage(TwoColours(8, 8, Color.Red, Color.Red), TwoColours(8, 8, Color.Blue, Color.Blue), 16, 10);
