@@ -7,8 +7,6 @@ using System.Drawing.Imaging;
 using Newtonsoft.Json;
 using WPoint = System.Windows.Point;
 using XPoint = System.Drawing.Point;
-using DWPoint = System.Windows.Point;
-using DXPoint = System.Drawing.Point;
 namespace ZENDENO.DataActivity
 {
     /// <summary>
@@ -65,7 +63,7 @@ namespace ZENDENO.DataActivity
         /// </summary>
         private System.Drawing.Rectangle rectangle = new Rectangle();
         private System.Drawing.RectangleF drawRect = new RectangleF();
-        private DXPoint ptDraw = new DXPoint();
+        private XPoint ptDraw = new XPoint();
         private Color cTemperature;
         private Color cFont;
         private Color cCross;
@@ -152,12 +150,11 @@ namespace ZENDENO.DataActivity
                 cCross = Color.White;
                 #endregion
                 SolidBrush BrushTemperature = new SolidBrush(cTemperature);
-                SolidBrush BrushFond = new SolidBrush(cFont);
-                string temp = mousestr;
+                SolidBrush BrushFont = new SolidBrush(cFont);
                 // The label box is exactly the measured text size. No padding is added, and the
                 // gaps come only from the 15 or 4 px offsets.
-                float fWidth = graphics.MeasureString(temp, _Font).Width;
-                float fHeight = graphics.MeasureString(temp, _Font).Height;
+                float fWidth = graphics.MeasureString(mousestr, _Font).Width;
+                float fHeight = graphics.MeasureString(mousestr, _Font).Height;
                 if (VideoType.VL == _VideoType)
                 {
                     Pen CrossPen = new Pen(cCross, _PenSize);
@@ -184,7 +181,7 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y + 15;
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(temp, _Font, BrushFond, drawRect, stringFormat);
+                            graphics.DrawString(mousestr, _Font, BrushFont, drawRect, stringFormat);
                         }
                         else
                         {
@@ -193,7 +190,7 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y - (15 + fHeight);
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(temp, _Font, BrushFond, drawRect, stringFormat);
+                            graphics.DrawString(mousestr, _Font, BrushFont, drawRect, stringFormat);
                         }
                     }
                     else
@@ -205,7 +202,7 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y + 15;
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(temp, _Font, BrushFond, drawRect, stringFormat);
+                            graphics.DrawString(mousestr, _Font, BrushFont, drawRect, stringFormat);
                         }
                         else
                         {
@@ -214,7 +211,7 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y - (15 + fHeight);
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(temp, _Font, BrushFond, drawRect, stringFormat);
+                            graphics.DrawString(mousestr, _Font, BrushFont, drawRect, stringFormat);
                         }
                     }
                 }
@@ -234,7 +231,7 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y + 4;
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(temp, _Font, BrushFond, drawRect, stringFormat);
+                            graphics.DrawString(mousestr, _Font, BrushFont, drawRect, stringFormat);
                         }
                         else
                         {
@@ -243,7 +240,7 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y - (4 + fHeight);
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(temp, _Font, BrushFond, drawRect, stringFormat);
+                            graphics.DrawString(mousestr, _Font, BrushFont, drawRect, stringFormat);
                         }
                     }
                     else
@@ -255,7 +252,7 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y + 4;
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(temp, _Font, BrushFond, drawRect, stringFormat);
+                            graphics.DrawString(mousestr, _Font, BrushFont, drawRect, stringFormat);
                         }
                         else
                         {
@@ -264,14 +261,14 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y - (4 + fHeight);
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(temp, _Font, BrushFond, drawRect, stringFormat);
+                            graphics.DrawString(mousestr, _Font, BrushFont, drawRect, stringFormat);
                         }
                     }
                 }
                 // The brushes are made per call from the chosen colours, so they are disposed
                 // here. The static brushes are left alone.
                 BrushTemperature.Dispose();
-                BrushFond.Dispose();
+                BrushFont.Dispose();
             }
             graphics.Dispose();
 
@@ -320,9 +317,8 @@ namespace ZENDENO.DataActivity
                     // 100, FaceWidth 190 gives liWidth 200, and a label 120 wide starts at 100 +
                     // 100 − 60 = 140.
                     float fXAlignCenter = ptDraw.X + liWidth / 2 - fWidth / 2;//坐标居中
-                    // Despite its name this is a Y value: the top of a label placed 5 px above the
-                    // box.
-                    float xPoint = ptDraw.Y - 5 - fHeight;
+                    // The top of a label placed 5 px above the box.
+                    float yPoint = ptDraw.Y - 5 - fHeight;
                     #region 绘制方框
                     rectangle.X = ptDraw.X;
                     rectangle.Y = ptDraw.Y;
@@ -336,22 +332,22 @@ namespace ZENDENO.DataActivity
                     {
                         // The label goes above the box when there is room. Otherwise it goes
                         // beside the box at the box's top edge.
-                        if (xPoint > 0)
+                        if (yPoint > 0)
                         {
                             // The fit test uses the box's left X while the label is drawn centred.
                             // When the label would pass VLShowWidth, it is instead pinned flush to
                             // that right edge.
                             if (ptDraw.X + fWidth <= StaticVaries.VLShowWidth)
                             {
-                                graphics.FillRectangle(BrushFont, fXAlignCenter, xPoint, fWidth, fHeight);
-                                graphics.DrawString(sTemperature, Font32, CrossW, fXAlignCenter, xPoint);
+                                graphics.FillRectangle(BrushFont, fXAlignCenter, yPoint, fWidth, fHeight);
+                                graphics.DrawString(sTemperature, Font32, CrossW, fXAlignCenter, yPoint);
                             }
                             else
                             {
                                 // The label is right-aligned so its end lands exactly on
                                 // VLShowWidth.
-                                graphics.FillRectangle(BrushFont, StaticVaries.VLShowWidth - fWidth, xPoint, fWidth, fHeight);
-                                graphics.DrawString(sTemperature, Font32, CrossW, StaticVaries.VLShowWidth - fWidth, xPoint);
+                                graphics.FillRectangle(BrushFont, StaticVaries.VLShowWidth - fWidth, yPoint, fWidth, fHeight);
+                                graphics.DrawString(sTemperature, Font32, CrossW, StaticVaries.VLShowWidth - fWidth, yPoint);
                             }
 
                         }
@@ -542,7 +538,7 @@ namespace ZENDENO.DataActivity
         /// </summary>
         /// <param name="bmp"></param>
         /// <param name="tps"></param>
-        public void Drawing(Bitmap bmp, TemprPoint[] tps, string mousestr, DXPoint pt)
+        public void Drawing(Bitmap bmp, TemprPoint[] tps, string mousestr, XPoint pt)
         {
             if (null == bmp || null == tps || tps.Length == 0)
                 return;
@@ -688,9 +684,8 @@ namespace ZENDENO.DataActivity
                 cCross = Color.Green;
                 SolidBrush BrushTemperature = new SolidBrush(cTemperature);
                 SolidBrush BrushFont = new SolidBrush(cFont);
-                string temp = mousestr;
-                float fWidth = graphics.MeasureString(temp, _Font).Width;
-                float fHeight = graphics.MeasureString(temp, _Font).Height;
+                float fWidth = graphics.MeasureString(mousestr, _Font).Width;
+                float fHeight = graphics.MeasureString(mousestr, _Font).Height;
                 if (VideoType.VL == _VideoType)
                 {
                     // VL placement for the pointer text, with the same margin-aware flip.
@@ -704,7 +699,7 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y + 15;
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(temp, _Font, BrushFont, drawRect, stringFormat);
+                            graphics.DrawString(mousestr, _Font, BrushFont, drawRect, stringFormat);
                         }
                         else
                         {
@@ -713,7 +708,7 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y - (15 + fHeight);
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(temp, _Font, BrushFont, drawRect, stringFormat);
+                            graphics.DrawString(mousestr, _Font, BrushFont, drawRect, stringFormat);
                         }
                     }
                     else
@@ -725,7 +720,7 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y + 15;
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(temp, _Font, BrushFont, drawRect, stringFormat);
+                            graphics.DrawString(mousestr, _Font, BrushFont, drawRect, stringFormat);
                         }
                         else
                         {
@@ -734,7 +729,7 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y - (15 + fHeight);
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(temp, _Font, BrushFont, drawRect, stringFormat);
+                            graphics.DrawString(mousestr, _Font, BrushFont, drawRect, stringFormat);
                         }
                     }
                 }
@@ -751,7 +746,7 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y + 4;
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(temp, _Font, BrushFont, drawRect, stringFormat);
+                            graphics.DrawString(mousestr, _Font, BrushFont, drawRect, stringFormat);
                         }
                         else
                         {
@@ -760,7 +755,7 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y - (4 + fHeight);
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(temp, _Font, BrushFont, drawRect, stringFormat);
+                            graphics.DrawString(mousestr, _Font, BrushFont, drawRect, stringFormat);
                         }
                     }
                     else
@@ -772,7 +767,7 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y + 4;
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(temp, _Font, BrushFont, drawRect, stringFormat);
+                            graphics.DrawString(mousestr, _Font, BrushFont, drawRect, stringFormat);
                         }
                         else
                         {
@@ -781,7 +776,7 @@ namespace ZENDENO.DataActivity
                             drawRect.Y = ptDraw.Y - (4 + fHeight);
                             drawRect.Width = fWidth;
                             drawRect.Height = fHeight;
-                            graphics.DrawString(temp, _Font, BrushFont, drawRect, stringFormat);
+                            graphics.DrawString(mousestr, _Font, BrushFont, drawRect, stringFormat);
                         }
                     }
                 }
@@ -837,24 +832,12 @@ namespace ZENDENO.DataActivity
                             graphics.FillRectangle(BrushTemperature, ptDraw.X - 15 - fWidth, ptDraw.Y + 15, fWidth, fHeight);
                             /*开新矩形*/
                             RectangleF drawRect = new RectangleF(ptDraw.X - 15 - fWidth, ptDraw.Y + 15, fWidth, fHeight);
-                            drawRect.X = ptDraw.X - 15 - fWidth;
-                            drawRect.Y = ptDraw.Y + 15;
-                            drawRect.Width = fWidth;
-                            drawRect.Height = fHeight;
-                            drawRect.X = ptDraw.X - 15 - fWidth;
-                            drawRect.Y = ptDraw.Y + 15;
-                            drawRect.Width = fWidth;
-                            drawRect.Height = fHeight;
                             graphics.DrawString(sTemperature, _Font, BrushFont, drawRect, stringFormat);
                         }
                         else
                         {
                             graphics.FillRectangle(BrushTemperature, ptDraw.X - 15 - fWidth, ptDraw.Y - (15 + fHeight), fWidth, fHeight);
                             RectangleF drawRect = new RectangleF(ptDraw.X - 15 - fWidth, ptDraw.Y - (15 + fHeight), fWidth, fHeight);
-                            drawRect.X = ptDraw.X - 15 - fWidth;
-                            drawRect.Y = ptDraw.Y - (15 + fHeight);
-                            drawRect.Width = fWidth;
-                            drawRect.Height = fHeight;
                             graphics.DrawString(sTemperature, _Font, BrushFont, drawRect, stringFormat);
                         }
                     }
@@ -864,20 +847,12 @@ namespace ZENDENO.DataActivity
                         {
                             graphics.FillRectangle(BrushTemperature, ptDraw.X + 15, ptDraw.Y + 15, fWidth, fHeight);
                             RectangleF drawRect = new RectangleF(ptDraw.X + 15, ptDraw.Y + 15, fWidth, fHeight);
-                            drawRect.X = ptDraw.X + 15;
-                            drawRect.Y = ptDraw.Y + 15;
-                            drawRect.Width = fWidth;
-                            drawRect.Height = fHeight;
                             graphics.DrawString(sTemperature, _Font, BrushFont, drawRect, stringFormat);
                         }
                         else
                         {
                             graphics.FillRectangle(BrushTemperature, ptDraw.X + 15, ptDraw.Y - (15 + fHeight), fWidth, fHeight);
                             RectangleF drawRect = new RectangleF(ptDraw.X + 15, ptDraw.Y - (15 + fHeight), fWidth, fHeight);
-                            drawRect.X = ptDraw.X + 15;
-                            drawRect.Y = ptDraw.Y - (15 + fHeight);
-                            drawRect.Width = fWidth;
-                            drawRect.Height = fHeight;
                             graphics.DrawString(sTemperature, _Font, BrushFont, drawRect, stringFormat);
                         }
                     }
@@ -893,20 +868,12 @@ namespace ZENDENO.DataActivity
                             /*开新矩形*/
                                                 
                             RectangleF drawRect = new RectangleF(ptDraw.X - 4 - fWidth, ptDraw.Y + 4, fWidth, fHeight);
-                            drawRect.X = ptDraw.X - 4 - fWidth;
-                            drawRect.Y = ptDraw.Y + 4;
-                            drawRect.Width = fWidth;
-                            drawRect.Height = fHeight;
                             graphics.DrawString(sTemperature, _Font, BrushFont, drawRect, stringFormat);
                         }
                         else
                         {
                             graphics.FillRectangle(BrushTemperature, ptDraw.X - 4 - fWidth, ptDraw.Y - (4 + fHeight), fWidth, fHeight);
                             RectangleF drawRect = new RectangleF(ptDraw.X - 4 - fWidth, ptDraw.Y - (4 + fHeight), fWidth, fHeight);
-                            drawRect.X = ptDraw.X - 4 - fWidth;
-                            drawRect.Y = ptDraw.Y - (4 + fHeight);
-                            drawRect.Width = fWidth;
-                            drawRect.Height = fHeight;
                             graphics.DrawString(sTemperature, _Font, BrushFont, drawRect, stringFormat);
                         }
                     }
@@ -917,19 +884,11 @@ namespace ZENDENO.DataActivity
                             graphics.FillRectangle(BrushTemperature, ptDraw.X + 4, ptDraw.Y + 4, fWidth, fHeight);
                             RectangleF drawRect = new RectangleF(ptDraw.X + 4, ptDraw.Y + 4, fWidth, fHeight);
                             graphics.DrawString(sTemperature, _Font, BrushFont, drawRect, stringFormat);
-                            drawRect.X = ptDraw.X - 15 - fWidth;
-                            drawRect.Y = ptDraw.Y + 15;
-                            drawRect.Width = fWidth;
-                            drawRect.Height = fHeight;
                         }
                         else
                         {
                             graphics.FillRectangle(BrushTemperature, ptDraw.X + 4, ptDraw.Y - (4 + fHeight), fWidth, fHeight);
                             RectangleF drawRect = new RectangleF(ptDraw.X + 4, ptDraw.Y - (4 + fHeight), fWidth, fHeight);
-                            drawRect.X = ptDraw.X + 4;
-                            drawRect.Y = ptDraw.Y - (4 + fHeight);
-                            drawRect.Width = fWidth;
-                            drawRect.Height = fHeight;
                             graphics.DrawString(sTemperature, _Font, BrushFont, drawRect, stringFormat);
                         }
                     }

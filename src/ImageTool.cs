@@ -176,8 +176,6 @@ namespace ZENDENO.DataActivity
             {
                 try
                 {
-                    int W = _Bitmap.Width;
-                    int H = _Bitmap.Height;
                     Console.WriteLine("_hBitmap = _Bitmap.GetHbitmap()");
                     _hBitmap = _Bitmap.GetHbitmap();
                     Console.WriteLine("System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap");
@@ -220,11 +218,9 @@ namespace ZENDENO.DataActivity
         {
             try
             {
-                System.Drawing.Bitmap newBitmap = null;
                 // Clone with the full rectangle copies the pixel data, so the copy stays valid
                 // after the source is disposed.
-                newBitmap = bitmap.Clone(new Rectangle(0, 0, bitmap.Width, bitmap.Height), bitmap.PixelFormat);
-                return newBitmap;
+                return bitmap.Clone(new Rectangle(0, 0, bitmap.Width, bitmap.Height), bitmap.PixelFormat);
             }
             catch (Exception e)
             {
@@ -263,7 +259,7 @@ namespace ZENDENO.DataActivity
                 }
                 finally
                 {
-                    // The handle is deleted only when one was made, because the array can stay at
+                    // The handle is deleted only when one was made, because it can stay at
                     // IntPtr.Zero.
                     if (_hBitmap != IntPtr.Zero) DeleteObject(_hBitmap);
                 }
@@ -928,8 +924,7 @@ namespace ZENDENO.DataActivity
                 using (ms = new MemoryStream())
                 {
                     image.Save(ms, imgF);
-                    byte[] imgBytes = ms.ToArray();
-                    return imgBytes;
+                    return ms.ToArray();
                 }
             }
             catch (ArgumentNullException ex)
@@ -986,8 +981,7 @@ namespace ZENDENO.DataActivity
             {
                 // This bitmap reads from frameMs, so the caller must keep the stream open for as
                 // long as the bitmap is used.
-                Bitmap bm = new Bitmap(frameMs);
-                return bm;
+                return new Bitmap(frameMs);
             }
             catch
             {
@@ -1046,8 +1040,8 @@ namespace ZENDENO.DataActivity
             float wscale = 0.0f;//缩略比例
             float hscale = 0.0f;//
 
-            wscale = ((float)ThumbnailWidth) / (float)InitBmp_width;
-            hscale = ((float)ThumbnailHeight) / (float)InitBmp_height;
+            wscale = (float)ThumbnailWidth / InitBmp_width;
+            hscale = (float)ThumbnailHeight / InitBmp_height;
 
             // The smaller ratio is used so the whole image fits, and the leftover is split evenly
             // as margins. For a 640x480 image in 340x340, hscale is 0.708 and wscale is 0.531, so
