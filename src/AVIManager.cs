@@ -69,7 +69,7 @@ namespace ZENDENO.DataActivity
                 strhdr.dwScale = 1;
                 strhdr.dwQuality = 0;
                 // Sized for 3 bytes per pixel, so 640 x 480 gives 921600 bytes.
-                strhdr.dwSuggestedBufferSize = (int)(m_ImgHeight * m_ImgWidth * 3);
+                strhdr.dwSuggestedBufferSize = m_ImgHeight * m_ImgWidth * 3;
 				strhdr.dwStart               = 0;
 				strhdr.dwInitialFrames       = 0;
 				strhdr.dwSampleSize          = 0;
@@ -170,9 +170,9 @@ namespace ZENDENO.DataActivity
 			compOpts.dwQuality				= 10000;
 			compOpts.dwFlags					= 8;
 			compOpts.dwBytesPerSecond			= 0;
-			compOpts.lpFormat					= new IntPtr(0);
+			compOpts.lpFormat					= IntPtr.Zero;
 			compOpts.cbFormat					= 0;
-			compOpts.lpParms					= new IntPtr(0);
+			compOpts.lpParms					= IntPtr.Zero;
 			compOpts.cbParms					= 4;
 			compOpts.dwInterleaveEvery		= 0;
 

@@ -21,8 +21,8 @@ namespace ZENDENO.DataActivity
         /// These two arrays mirror the X and Y of _VLAlarmPoint and are filled only by the
         /// VLAlarmPoint setter; they hold at most 100 entries.
         /// </summary>
-        public int[] _VLAlarmPointX = new int[100];
-        public int[] _VLAlarmPointY = new int[100];
+        public int[] _VLAlarmPointX = new int[TemprDetecting._MAX_STACK_POINTS];
+        public int[] _VLAlarmPointY = new int[TemprDetecting._MAX_STACK_POINTS];
         private DateTime _AlarmTime;
         private DateTime _HandleTime;
         private int _HandleFlag;
@@ -47,7 +47,7 @@ namespace ZENDENO.DataActivity
         /// Fixed at 100 points. The VLAlarmPoint setter copies into this array and never replaces
         /// it, so points past 100 are dropped.
         /// </summary>
-        private Point[] _VLAlarmPoint=new Point[100];
+        private Point[] _VLAlarmPoint=new Point[TemprDetecting._MAX_STACK_POINTS];
         /// <summary>
         /// Set by callers and not checked against the 100-slot arrays here.
         /// </summary>
@@ -403,8 +403,7 @@ namespace ZENDENO.DataActivity
             }
             set
             {
-                // The values are copied into the existing object, so a null value throws
-                // NullReferenceException here instead of being ignored.
+                // The values are copied field by field into the stored point.
                 _MaxTemprPoint.Pt.X = value.Pt.X;
                 _MaxTemprPoint.Pt.Y = value.Pt.Y;
                 _MaxTemprPoint.Temperature = value.Temperature;
@@ -427,7 +426,7 @@ namespace ZENDENO.DataActivity
             }
             set
             {
-                // The values are copied as in MaxTemprPoint, and null is not accepted.
+                // The values are copied as in MaxTemprPoint.
                 _MinTemprPoint.Pt.X = value.Pt.X;
                 _MinTemprPoint.Pt.Y = value.Pt.Y;
                 _MinTemprPoint.Temperature = value.Temperature;

@@ -151,8 +151,6 @@ namespace ZENDENO.DataActivity
 
             if (request.content.Contains("GetTempretureMatrix"))
             {
-                short[] temprData = new short[StaticVaries.IRWidth * StaticVaries.IRHeight];//存储温度矩阵
-
                 if (GetTempretureMatrixEvent != null)
                 {
                     GetTempretureMatrixEvent();
@@ -490,7 +488,6 @@ namespace ZENDENO.DataActivity
             }
             if (request.content.Contains("getInfo"))
             {
-                string[] ss = request.AcceptCharset;
                 if (request.JsonData != null)
                 {
                     int index = 0;
@@ -529,9 +526,9 @@ namespace ZENDENO.DataActivity
                     {
                                SendInfo _sendInfo=new SendInfo();
 
-                               _sendInfo.infraredimg = BitmapToBase64Sting(DevMg.DeviceList[0].IRDetector.BmpFrameData);
+                               _sendInfo.infraredimg = BitmapToBase64String(DevMg.DeviceList[0].IRDetector.BmpFrameData);
 
-                        _sendInfo.visibleimg = BitmapToBase64Sting(DevMg.DeviceList[0].VLCamera.BmpFrameData);
+                        _sendInfo.visibleimg = BitmapToBase64String(DevMg.DeviceList[0].VLCamera.BmpFrameData);
 
                        
                         _sendInfo.temperature = DevMg.DeviceList[0]._IRDetector.TD.MaxTemprPoint.Temperature;
@@ -542,9 +539,9 @@ namespace ZENDENO.DataActivity
                     {
                         SendInfo _sendInfo = new SendInfo();
 
-                        _sendInfo.infraredimg = BitmapToBase64Sting(DevMg.DeviceList[1].IRDetector.BmpFrameData);
+                        _sendInfo.infraredimg = BitmapToBase64String(DevMg.DeviceList[1].IRDetector.BmpFrameData);
 
-                        _sendInfo.visibleimg = BitmapToBase64Sting(DevMg.DeviceList[1].VLCamera.BmpFrameData);
+                        _sendInfo.visibleimg = BitmapToBase64String(DevMg.DeviceList[1].VLCamera.BmpFrameData);
 
                         
                         _sendInfo.temperature = DevMg.DeviceList[1]._IRDetector.TD.MaxTemprPoint.Temperature;
@@ -754,10 +751,10 @@ namespace ZENDENO.DataActivity
                             {
                                 SendInfo _sendInfo = new SendInfo();
 
-                                Bitmap bmp_temp = new Bitmap(DevMg.DeviceList[0].IRDetector.BmpFrameData);
-                                Bitmap bmp_temp2 = new Bitmap(DevMg.DeviceList[0].VLCamera.BmpFrameData);
-                                _sendInfo.infraredimg = BitmapToBase64Sting(bmp_temp);
-                                _sendInfo.visibleimg = BitmapToBase64Sting(bmp_temp2);
+                                Bitmap irBmp = new Bitmap(DevMg.DeviceList[0].IRDetector.BmpFrameData);
+                                Bitmap vlBmp = new Bitmap(DevMg.DeviceList[0].VLCamera.BmpFrameData);
+                                _sendInfo.infraredimg = BitmapToBase64String(irBmp);
+                                _sendInfo.visibleimg = BitmapToBase64String(vlBmp);
                                 _sendInfo.temperature = DevMg.DeviceList[0]._IRDetector.TD.MaxTemprPoint.Temperature;
 
                                 result_Json = ConvertJsonData(_sendInfo);
@@ -768,10 +765,10 @@ namespace ZENDENO.DataActivity
                                 {
                                     SendInfo _sendInfo = new SendInfo();
 
-                                    Bitmap bmp_temp = new Bitmap(DevMg.DeviceList[0].IRDetector.BmpFrameData);
-                                    Bitmap bmp_temp2 = new Bitmap(DevMg.DeviceList[0].VLCamera.BmpFrameData);
-                                    _sendInfo.infraredimg = BitmapToBase64Sting(bmp_temp);
-                                    _sendInfo.visibleimg = BitmapToBase64Sting(bmp_temp2);
+                                    Bitmap irBmp = new Bitmap(DevMg.DeviceList[0].IRDetector.BmpFrameData);
+                                    Bitmap vlBmp = new Bitmap(DevMg.DeviceList[0].VLCamera.BmpFrameData);
+                                    _sendInfo.infraredimg = BitmapToBase64String(irBmp);
+                                    _sendInfo.visibleimg = BitmapToBase64String(vlBmp);
                                     _sendInfo.temperature = DevMg.DeviceList[0]._IRDetector.TD.MaxTemprPoint.Temperature;
 
                                     result_Json = ConvertJsonData(_sendInfo);
@@ -780,11 +777,11 @@ namespace ZENDENO.DataActivity
                                 {
                                     SendInfo _sendInfo = new SendInfo();
 
-                                    Bitmap bmp_temp = new Bitmap(DevMg.DeviceList[1].IRDetector.BmpFrameData);
-                                    Bitmap bmp_temp2 = new Bitmap(DevMg.DeviceList[1].VLCamera.BmpFrameData);
-                                    _sendInfo.visibleimg = BitmapToBase64Sting(bmp_temp2);
+                                    Bitmap irBmp = new Bitmap(DevMg.DeviceList[1].IRDetector.BmpFrameData);
+                                    Bitmap vlBmp = new Bitmap(DevMg.DeviceList[1].VLCamera.BmpFrameData);
+                                    _sendInfo.visibleimg = BitmapToBase64String(vlBmp);
 
-                                    _sendInfo.infraredimg = BitmapToBase64Sting(bmp_temp);
+                                    _sendInfo.infraredimg = BitmapToBase64String(irBmp);
 
 
                                     _sendInfo.temperature = DevMg.DeviceList[1]._IRDetector.TD.MaxTemprPoint.Temperature;
@@ -966,7 +963,7 @@ namespace ZENDENO.DataActivity
        /// </summary>
        /// <param name="bmp">图像</param>
        /// <returns></returns>
-        private string BitmapToBase64Sting(Bitmap bmp)
+        private string BitmapToBase64String(Bitmap bmp)
        {
            string result = "";
            
@@ -989,14 +986,12 @@ namespace ZENDENO.DataActivity
       #region 数据转换
         public string ConvertJsonData(object Json)
         {
-            string resultData = JsonConvert.SerializeObject(Json);
-            return resultData;
+            return JsonConvert.SerializeObject(Json);
         }
 
         public object ConvertObject(string JsonData)
         {
-            object resultData = JsonConvert.DeserializeObject(JsonData);
-            return resultData;
+            return JsonConvert.DeserializeObject(JsonData);
         }
 
         public object ConvertJsonToObject(string JsonData,object obj)

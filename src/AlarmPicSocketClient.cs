@@ -30,7 +30,7 @@ namespace ZENDENO.DataActivity
                     File.AppendAllText("SystemConfig.xml", Resource.SystemConfig);
                 }
                 _SysCfgIntf = new SystemConfigInterface("SystemConfig.xml");
-                (_SysCfg) = _SysCfgIntf.devceconfig;
+                _SysCfg = _SysCfgIntf.devceconfig;
             }
             _IP = _SysCfg.Network.IP;
             _Port = _SysCfg.Network.Port;
@@ -66,8 +66,8 @@ namespace ZENDENO.DataActivity
                              DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")  //告警时间
                             );
             byte[] headArray = new byte[headLen];
-            byte[] _readarray = System.Text.Encoding.UTF8.GetBytes(head);
-            Array.Copy(_readarray, headArray, _readarray.Length);
+            byte[] _headBytes = System.Text.Encoding.UTF8.GetBytes(head);
+            Array.Copy(_headBytes, headArray, _headBytes.Length);
             using (MemoryStream writerStream = new MemoryStream())
             {
                 writerStream.Write(headArray, 0, headArray.Length);

@@ -21,18 +21,18 @@ namespace ZENDENO.DataActivity
     private int GET_INFO_ACK = 102;
     private bool isServiceStart = false;
     private int port = 8006;
-    private Socket sListener = (Socket) null;
+    private Socket sListener = null;
     private int alarmPort = 8007;
-    private Socket sAlarmListener = (Socket) null;
-    public List<AlarmPicSocketServer.SocketParam> alarmClientSocketList = new List<AlarmPicSocketServer.SocketParam>();
+    private Socket sAlarmListener = null;
+    public List<SocketParam> alarmClientSocketList = new List<SocketParam>();
     private byte[] alarmdataheader = new byte[4]
     {
-      (byte) 170,
-      (byte) 85,
-      (byte) 0,
-      (byte) 0
+      170,
+      85,
+      0,
+      0
     };
-    private string alalrmGroupName = (string) null;
+    private string alarmGroupName = null;
 
     public bool StartService()
     {
@@ -40,10 +40,10 @@ namespace ZENDENO.DataActivity
       {
         new SocketPermission(NetworkAccess.Accept, TransportType.Tcp, "", -1).Demand();
         this.sListener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-        this.sListener.Bind((EndPoint) new IPEndPoint(IPAddress.Any, this.port));
+        this.sListener.Bind(new IPEndPoint(IPAddress.Any, this.port));
         this.sListener.Listen(10);
         AsyncCallback callback = new AsyncCallback(this.AcceptCallback);
-        this.sListener.BeginAccept(callback, (object) this.sListener);
+        this.sListener.BeginAccept(callback, this.sListener);
       }
       catch (Exception ex)
       {
@@ -62,10 +62,10 @@ namespace ZENDENO.DataActivity
           this.sAlarmListener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         if (this.sAlarmListener != null)
         {
-          this.sAlarmListener.Bind((EndPoint) new IPEndPoint(IPAddress.Any, this.alarmPort));
+          this.sAlarmListener.Bind(new IPEndPoint(IPAddress.Any, this.alarmPort));
           this.sAlarmListener.Listen(100);
           AsyncCallback callback = new AsyncCallback(this.AlarmAcceptCallback);
-          this.sAlarmListener.BeginAccept(callback, (object) this.sAlarmListener);
+          this.sAlarmListener.BeginAccept(callback, this.sAlarmListener);
         }
       }
       catch (Exception ex)
@@ -80,7 +80,7 @@ namespace ZENDENO.DataActivity
       if (this.sListener != null)
       {
         this.sListener.Close();
-        this.sListener = (Socket) null;
+        this.sListener = null;
       }
       this.StopAlarmService();
       return true;
@@ -91,27 +91,27 @@ namespace ZENDENO.DataActivity
       if (this.sAlarmListener != null)
       {
         this.sAlarmListener.Close();
-        this.sAlarmListener = (Socket) null;
+        this.sAlarmListener = null;
       }
       return true;
     }
 
     private void AcceptCallback(IAsyncResult ar)
     {
-      Socket socket1 = (Socket) null;
-      Socket socket2 = (Socket) null;
+      Socket serverSocket = null;
+      Socket clientSocket = null;
       try
       {
         byte[] buffer = new byte[1024];
-        socket1 = (Socket) ar.AsyncState;
-        socket2 = socket1.EndAccept(ar);
+        serverSocket = (Socket) ar.AsyncState;
+        clientSocket = serverSocket.EndAccept(ar);
         AsyncCallback callback = new AsyncCallback(this.AcceptCallback);
-        socket1.BeginAccept(callback, (object) socket1);
-        socket2.NoDelay = true;
-        socket2.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(this.ReceiveCallback), (object) new object[2]
+        serverSocket.BeginAccept(callback, serverSocket);
+        clientSocket.NoDelay = true;
+        clientSocket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(this.ReceiveCallback), new object[2]
         {
-          (object) buffer,
-          (object) socket2
+          buffer,
+          clientSocket
         });
       }
       catch (Exception ex)
@@ -121,20 +121,20 @@ namespace ZENDENO.DataActivity
 
     private void AlarmAcceptCallback(IAsyncResult ar)
     {
-      Socket socket1 = (Socket) null;
-      Socket socket2 = (Socket) null;
+      Socket serverSocket = null;
+      Socket clientSocket = null;
       try
       {
         byte[] buffer = new byte[1024];
-        socket1 = (Socket) ar.AsyncState;
-        socket2 = socket1.EndAccept(ar);
+        serverSocket = (Socket) ar.AsyncState;
+        clientSocket = serverSocket.EndAccept(ar);
         AsyncCallback callback = new AsyncCallback(this.AlarmAcceptCallback);
-        socket1.BeginAccept(callback, (object) socket1);
-        socket2.NoDelay = true;        
-        AlarmPicSocketServer.SocketParam socketParam = new AlarmPicSocketServer.SocketParam();
-        socketParam.Handle = socket2;
+        serverSocket.BeginAccept(callback, serverSocket);
+        clientSocket.NoDelay = true;        
+        SocketParam socketParam = new SocketParam();
+        socketParam.Handle = clientSocket;
         socketParam.nFlag = 0;
-        Monitor.Enter(AlarmPicSocketServer.alarmClientSocketListLock);
+        Monitor.Enter(alarmClientSocketListLock);
         try
         {      
           if (this.alarmClientSocketList != null)
@@ -144,11 +144,11 @@ namespace ZENDENO.DataActivity
         {
           Console.WriteLine(ex.ToString());
         }
-        Monitor.Exit(AlarmPicSocketServer.alarmClientSocketListLock);
-        socket2.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(this.AlarmReceiveCallback), (object) new object[2]
+        Monitor.Exit(alarmClientSocketListLock);
+        clientSocket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(this.AlarmReceiveCallback), new object[2]
         {
-          (object) buffer,
-          (object) socket2
+          buffer,
+          clientSocket
         });
       }
       catch (Exception ex)
@@ -160,23 +160,20 @@ namespace ZENDENO.DataActivity
     {
       try
       {
-        object[] asyncState = new object[2];
-        object[] objArray = (object[]) ar.AsyncState;
-        byte[] numArray = (byte[]) objArray[0];
-        Socket socket = (Socket) objArray[1];
-        string str = string.Empty;
+        object[] state = (object[]) ar.AsyncState;
+        byte[] buffer = (byte[]) state[0];
+        Socket socket = (Socket) state[1];
         int count = socket.EndReceive(ar);
         if (count >= 8)
         {
-          int num1 = BitConverter.ToInt32(numArray, 0);
-          int num2 = BitConverter.ToInt32(numArray, 4);
-          if (num2 == this.GET_INFO)
+          int command = BitConverter.ToInt32(buffer, 4);
+          if (command == this.GET_INFO)
           {
             byte[] package = this.GetPackage();
             if (package != null)
-              socket.BeginSend(package, 0, package.Length, SocketFlags.None, new AsyncCallback(this.SendCallback), (object) socket);
+              socket.BeginSend(package, 0, package.Length, SocketFlags.None, new AsyncCallback(this.SendCallback), socket);
           }
-          socket.BeginReceive(numArray, 0, numArray.Length, SocketFlags.None, new AsyncCallback(this.ReceiveCallback), (object) objArray);
+          socket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(this.ReceiveCallback), state);
         }
         else
         {
@@ -194,30 +191,27 @@ namespace ZENDENO.DataActivity
     {
       try
       {
-        object[] asyncState = new object[2];
-        var objArray = (object[]) ar.AsyncState;
-        var numArray = (byte[]) objArray[0];
-        Socket socket = (Socket) objArray[1];
-        var str = string.Empty;
+        object[] state = (object[]) ar.AsyncState;
+        byte[] buffer = (byte[]) state[0];
+        Socket socket = (Socket) state[1];
         int count = socket.EndReceive(ar);
         if (count >= 4)
         {
-          if (numArray[0] == 170 && numArray[1] == 85)
+          if (buffer[0] == 170 && buffer[1] == 85)
           {
-            short int16 = BitConverter.ToInt16(numArray, 2);
-            var num = BitConverter.ToInt16(numArray, 4);
-            if ((int) num == this.GET_INFO)
+            short command = BitConverter.ToInt16(buffer, 4);
+            if (command == this.GET_INFO)
             {
-              Monitor.Enter(AlarmPicSocketServer.alarmClientSocketListLock);
+              Monitor.Enter(alarmClientSocketListLock);
               try
               {
                 for (int index = 0; index < this.alarmClientSocketList.Count; ++index)
                 {
-                  if ((object) socket == (object) this.alarmClientSocketList[index].Handle)
+                  if (socket == this.alarmClientSocketList[index].Handle)
                   {
-                    AlarmPicSocketServer.SocketParam socketParam = new AlarmPicSocketServer.SocketParam();
+                    SocketParam socketParam = new SocketParam();
                     socketParam.Handle = socket;
-                    socketParam.nFlag = (int) numArray[6];
+                    socketParam.nFlag = buffer[6];
                     this.alarmClientSocketList[index] = socketParam;
                   }
                 }
@@ -226,10 +220,10 @@ namespace ZENDENO.DataActivity
               {
                 Console.WriteLine(ex.ToString());
               }
-              Monitor.Exit(AlarmPicSocketServer.alarmClientSocketListLock);
+              Monitor.Exit(alarmClientSocketListLock);
             }
           }
-          socket.BeginReceive(numArray, 0, numArray.Length, SocketFlags.None, new AsyncCallback(this.AlarmReceiveCallback), (object) objArray);
+          socket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(this.AlarmReceiveCallback), state);
         }
         else
         {
@@ -247,8 +241,8 @@ namespace ZENDENO.DataActivity
     {
       try
       {
-        Socket asyncState = (Socket) ar.AsyncState;
-        int num = asyncState.EndSend(ar);
+        Socket socket = (Socket) ar.AsyncState;
+        socket.EndSend(ar);
       }
       catch (Exception ex)
       {
@@ -257,12 +251,12 @@ namespace ZENDENO.DataActivity
 
     private void AlarmSendCallback(IAsyncResult ar)
     {
-      Socket asyncState = ar.AsyncState as Socket;
-      if (asyncState == null)
+      Socket socket = ar.AsyncState as Socket;
+      if (socket == null)
         return;
       try
       {
-        int num = asyncState.EndSend(ar);
+        socket.EndSend(ar);
       }
       catch (Exception ex)
       {
@@ -276,8 +270,8 @@ namespace ZENDENO.DataActivity
       {
         MemoryStream memoryStream = new MemoryStream();
         float networkTemperature = SingletonProvider<DeviceMgr>.Instance.CurrDev.VLCamera.BmpNetworkTemperature;
-        byte[] bytes1 = BitConverter.GetBytes(this.GET_INFO_ACK);
-        byte[] bytes2 = BitConverter.GetBytes(networkTemperature);
+        byte[] ackBytes = BitConverter.GetBytes(this.GET_INFO_ACK);
+        byte[] temperatureBytes = BitConverter.GetBytes(networkTemperature);
         byte[] buffer;
         using (MemoryStream memory = new MemoryStream())
         {
@@ -286,29 +280,29 @@ namespace ZENDENO.DataActivity
             var bitmap = SingletonProvider<DeviceMgr>.Instance.CurrDev.VLCamera.BmpNetworkData;
             if (bitmap != null)
             {
-              bitmap.Save((System.IO.Stream) memory, System.Drawing.Imaging.ImageFormat.Jpeg);
+              bitmap.Save(memory, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
           }
           buffer = memory.ToArray();
         }
-        int num = bytes1.Length + bytes2.Length + buffer.Length;
-        byte[] bytes3 = BitConverter.GetBytes(num);
-        memoryStream.Write(bytes3, 0, bytes3.Length);
-        memoryStream.Write(bytes1, 0, bytes1.Length);
-        memoryStream.Write(bytes2, 0, bytes2.Length);
+        int length = ackBytes.Length + temperatureBytes.Length + buffer.Length;
+        byte[] lengthBytes = BitConverter.GetBytes(length);
+        memoryStream.Write(lengthBytes, 0, lengthBytes.Length);
+        memoryStream.Write(ackBytes, 0, ackBytes.Length);
+        memoryStream.Write(temperatureBytes, 0, temperatureBytes.Length);
         memoryStream.Write(buffer, 0, buffer.Length);
         return memoryStream.ToArray();
       }
       catch
       {
-        return (byte[]) null;
+        return null;
       }
     }
 
     private byte[] GetAlarmPackage(SendPicData alarmData)
     {
       if (alarmData == null || alarmData.VLData == null || alarmData.IRData == null)
-        return (byte[]) null;
+        return null;
       try
       {
         MemoryStream memoryStream = new MemoryStream();
@@ -328,7 +322,7 @@ namespace ZENDENO.DataActivity
             var bitmap = alarmData.VLData;
             if (bitmap != null)
             {
-              bitmap.Save((System.IO.Stream) memory, System.Drawing.Imaging.ImageFormat.Jpeg);
+              bitmap.Save(memory, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
           }
           vlBuffer = memory.ToArray();
@@ -342,15 +336,15 @@ namespace ZENDENO.DataActivity
             var bitmap = alarmData.IRData;
             if (bitmap != null)
             {
-              bitmap.Save((System.IO.Stream) memory, System.Drawing.Imaging.ImageFormat.Jpeg);
+              bitmap.Save(memory, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
           }
           irBuffer = memory.ToArray();
         }
         byte[] irLengthBytes = BitConverter.GetBytes(irBuffer.Length);
         memoryStream.Write(header, 0, header.Length);
-        int num = maxBytes.Length + vlLengthBytes.Length + vlBuffer.Length + irLengthBytes.Length + irBuffer.Length + minBytes.Length + flagBytes.Length;
-        byte[] lengthBytes = BitConverter.GetBytes(num);
+        int length = maxBytes.Length + vlLengthBytes.Length + vlBuffer.Length + irLengthBytes.Length + irBuffer.Length + minBytes.Length + flagBytes.Length;
+        byte[] lengthBytes = BitConverter.GetBytes(length);
         memoryStream.Write(lengthBytes, 0, lengthBytes.Length);
         memoryStream.Write(maxBytes, 0, maxBytes.Length);
         memoryStream.Write(irLengthBytes, 0, irLengthBytes.Length);
@@ -364,14 +358,14 @@ namespace ZENDENO.DataActivity
       catch (Exception ex)
       {
         Console.WriteLine(ex.ToString());
-        return (byte[]) null;
+        return null;
       }
     }
 
     private byte[] GetAlarmPackage(AlarmData alarmData)
     {
       if (alarmData == null || alarmData.VLBmp == null || alarmData.IRBmp == null)
-        return (byte[]) null;
+        return null;
       try
       {
         MemoryStream memoryStream = new MemoryStream();
@@ -391,7 +385,7 @@ namespace ZENDENO.DataActivity
             var bitmap = alarmData.VLBmp;
             if (bitmap != null)
             {
-              bitmap.Save((System.IO.Stream) memory, System.Drawing.Imaging.ImageFormat.Jpeg);
+              bitmap.Save(memory, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
           }
           vlBuffer = memory.ToArray();
@@ -405,15 +399,15 @@ namespace ZENDENO.DataActivity
             var bitmap = alarmData.IRBmp;
             if (bitmap != null)
             {
-              bitmap.Save((System.IO.Stream) memory, System.Drawing.Imaging.ImageFormat.Jpeg);
+              bitmap.Save(memory, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
           }
           irBuffer = memory.ToArray();
         }
         byte[] irLengthBytes = BitConverter.GetBytes(irBuffer.Length);
         memoryStream.Write(header, 0, header.Length);
-        int num = maxBytes.Length + vlLengthBytes.Length + vlBuffer.Length + irLengthBytes.Length + irBuffer.Length + minBytes.Length + flagBytes.Length;
-        byte[] lengthBytes = BitConverter.GetBytes(num);
+        int length = maxBytes.Length + vlLengthBytes.Length + vlBuffer.Length + irLengthBytes.Length + irBuffer.Length + minBytes.Length + flagBytes.Length;
+        byte[] lengthBytes = BitConverter.GetBytes(length);
         memoryStream.Write(lengthBytes, 0, lengthBytes.Length);
         memoryStream.Write(maxBytes, 0, maxBytes.Length);
         memoryStream.Write(irLengthBytes, 0, irLengthBytes.Length);
@@ -426,31 +420,31 @@ namespace ZENDENO.DataActivity
       }
       catch
       {
-        return (byte[]) null;
+        return null;
       }
     }
 
     public void SendAlarmPic(AlarmData alarmdata)
     {
-      if (alarmdata.AlarmFlag != 0 && alarmdata.AlarmGroupName == this.alalrmGroupName)
+      if (alarmdata.AlarmFlag != 0 && alarmdata.AlarmGroupName == this.alarmGroupName)
         return;
-      Monitor.Enter(AlarmPicSocketServer.alarmClientSocketListLock);
+      Monitor.Enter(alarmClientSocketListLock);
       if (this.alarmClientSocketList == null || this.alarmClientSocketList.Count == 0)
       {
-        Monitor.Exit(AlarmPicSocketServer.alarmClientSocketListLock);
+        Monitor.Exit(alarmClientSocketListLock);
       }
       else
       {
-        Monitor.Exit(AlarmPicSocketServer.alarmClientSocketListLock);
+        Monitor.Exit(alarmClientSocketListLock);
         byte[] buffer = this.GetAlarmPackage(alarmdata);
-        if (buffer == null || buffer.Count<byte>() == 0)
+        if (buffer == null || buffer.Length == 0)
           return;
-        this.alalrmGroupName = alarmdata.AlarmGroupName;
-        List<AlarmPicSocketServer.SocketParam> socketParamList = new List<AlarmPicSocketServer.SocketParam>();
-        Monitor.Enter(AlarmPicSocketServer.alarmClientSocketListLock);
+        this.alarmGroupName = alarmdata.AlarmGroupName;
+        List<SocketParam> socketParamList = new List<SocketParam>();
+        Monitor.Enter(alarmClientSocketListLock);
         try
         {
-          foreach (AlarmPicSocketServer.SocketParam alarmClientSocket in this.alarmClientSocketList)
+          foreach (SocketParam alarmClientSocket in this.alarmClientSocketList)
           {
             if (alarmClientSocket.Handle.Connected)
             {
@@ -460,7 +454,7 @@ namespace ZENDENO.DataActivity
               {
                 if (buffer != null)
                 {
-                  alarmClientSocket.Handle.BeginSend(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(this.AlarmSendCallback), (object) alarmClientSocket.Handle);
+                  alarmClientSocket.Handle.BeginSend(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(this.AlarmSendCallback), alarmClientSocket.Handle);
                 }
               }
               catch (SystemException ex)
@@ -476,38 +470,38 @@ namespace ZENDENO.DataActivity
         {
           Console.WriteLine(ex.ToString());
         }
-        Monitor.Exit(AlarmPicSocketServer.alarmClientSocketListLock);
-        if (socketParamList.Count<AlarmPicSocketServer.SocketParam>() <= 0)
+        Monitor.Exit(alarmClientSocketListLock);
+        if (socketParamList.Count <= 0)
           return;
-        lock (AlarmPicSocketServer.alarmClientSocketListLock)
+        lock (alarmClientSocketListLock)
         {
-          foreach (AlarmPicSocketServer.SocketParam item_0 in socketParamList)
-            this.alarmClientSocketList.Remove(item_0);
+          foreach (SocketParam socketParam in socketParamList)
+            this.alarmClientSocketList.Remove(socketParam);
         }
       }
     }
 
     public void SendVLAndIRPic(SendPicData alarmdata)
     {
-      if (alarmdata.AlarmFlag != 0 && alarmdata.AlarmGroup == this.alalrmGroupName)
+      if (alarmdata.AlarmFlag != 0 && alarmdata.AlarmGroup == this.alarmGroupName)
         return;
-      Monitor.Enter(AlarmPicSocketServer.alarmClientSocketListLock);
+      Monitor.Enter(alarmClientSocketListLock);
       if (this.alarmClientSocketList == null || this.alarmClientSocketList.Count == 0)
       {
-        Monitor.Exit(AlarmPicSocketServer.alarmClientSocketListLock);
+        Monitor.Exit(alarmClientSocketListLock);
       }
       else
       {
-        Monitor.Exit(AlarmPicSocketServer.alarmClientSocketListLock);
+        Monitor.Exit(alarmClientSocketListLock);
         byte[] buffer = this.GetAlarmPackage(alarmdata);
-        if (buffer == null || buffer.Count<byte>() == 0)
+        if (buffer == null || buffer.Length == 0)
           return;
-        this.alalrmGroupName = alarmdata.AlarmGroup;
-        List<AlarmPicSocketServer.SocketParam> socketParamList = new List<AlarmPicSocketServer.SocketParam>();
-        Monitor.Enter(AlarmPicSocketServer.alarmClientSocketListLock);
+        this.alarmGroupName = alarmdata.AlarmGroup;
+        List<SocketParam> socketParamList = new List<SocketParam>();
+        Monitor.Enter(alarmClientSocketListLock);
         try
         {
-          foreach (AlarmPicSocketServer.SocketParam alarmClientSocket in this.alarmClientSocketList)
+          foreach (SocketParam alarmClientSocket in this.alarmClientSocketList)
           {
             if (alarmClientSocket.Handle.Connected)
             {
@@ -517,7 +511,7 @@ namespace ZENDENO.DataActivity
               {
                 if (buffer != null)
                 {
-                  alarmClientSocket.Handle.BeginSend(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(this.AlarmSendCallback), (object) alarmClientSocket.Handle);
+                  alarmClientSocket.Handle.BeginSend(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(this.AlarmSendCallback), alarmClientSocket.Handle);
                 }
               }
               catch (SystemException ex)
@@ -533,13 +527,13 @@ namespace ZENDENO.DataActivity
         {
           Console.WriteLine(ex.ToString());
         }
-        Monitor.Exit(AlarmPicSocketServer.alarmClientSocketListLock);
-        if (socketParamList.Count<AlarmPicSocketServer.SocketParam>() <= 0)
+        Monitor.Exit(alarmClientSocketListLock);
+        if (socketParamList.Count <= 0)
           return;
-        lock (AlarmPicSocketServer.alarmClientSocketListLock)
+        lock (alarmClientSocketListLock)
         {
-          foreach (AlarmPicSocketServer.SocketParam item_0 in socketParamList)
-            this.alarmClientSocketList.Remove(item_0);
+          foreach (SocketParam socketParam in socketParamList)
+            this.alarmClientSocketList.Remove(socketParam);
         }
       }
     }
