@@ -36,8 +36,7 @@ namespace ZENDENO.DataActivity
             {
                 ping.Dispose();
             }
-            int nConnectionStat = (res != null && res.Status == System.Net.NetworkInformation.IPStatus.Success) ? 1 : 0;
-            return (nConnectionStat == 1);
+            return res != null && res.Status == System.Net.NetworkInformation.IPStatus.Success;
         }
 
         private Thread _openBlackbodySendThread = null;

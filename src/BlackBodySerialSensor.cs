@@ -105,14 +105,14 @@ namespace ZENDENO.DataActivity
             lock (sensorTypeList)
             {
                 // Hard-wired, so only the real-temperature branch of each switch ever runs.
-                SensorType senorType = SensorType.BlackBodyRealTemperature;
+                SensorType sensorType = SensorType.BlackBodyRealTemperature;
                 // msgTime is set just before this call in SerialSensor_Tick, so this gap stays
                 // under 1200 s on that path.
                 if ((DateTime.Now - msgTime).TotalSeconds >= 1200)
                 {
                     try
                     {
-                        switch (senorType)
+                        switch (sensorType)
                         {
                             //采集传感器 设备实际温度
                             case SensorType.BlackBodyRealTemperature:
@@ -132,7 +132,7 @@ namespace ZENDENO.DataActivity
                 }
                 else
                 {
-                    switch (senorType)
+                    switch (sensorType)
                     {
                         case SensorType.BlackBodyRealTemperature:
                             sendGetBlackBodyRealTemperatureCmd();
@@ -230,7 +230,7 @@ namespace ZENDENO.DataActivity
             int i, j;
             for (i = 0; i < n; i++)
             {
-                CRC ^= (UInt16)(frame[i]);//暂存简易CRC校验值
+                CRC ^= frame[i];//暂存简易CRC校验值
                 for (j = 0; j < 8; j++)
                 {
                     UInt16 CRC_Flag;
@@ -262,7 +262,7 @@ namespace ZENDENO.DataActivity
             int sIndex = Array.FindLastIndex<byte>(ASCII, hrid => hrid == (byte)'\n');//查找\n CHARS的索引
 
             if (sIndex == -1)//没有找到字符\n
-                return (UInt16)65535;
+                return 65535;
             else
             {
                 UInt32 HB1 = 0;
@@ -278,7 +278,7 @@ namespace ZENDENO.DataActivity
                 }
                 else        //存在无效字符，直接返回错误
                 {
-                    return (UInt16)65535;
+                    return 65535;
                 }
             }
         }
@@ -431,7 +431,7 @@ namespace ZENDENO.DataActivity
         bool GetT2;
         bool GetW3;
         bool IsChangeTimer = false;
-        public float m_WindSpeed = (float)0.0;
+        public float m_WindSpeed = 0.0f;
         /// <summary>
         /// Adds incoming bytes to databuffer and pulls out every complete 7-byte reply that starts
         /// 01 04 02.
@@ -459,7 +459,7 @@ namespace ZENDENO.DataActivity
                 if (!_SerialPortOpened) return;
                 while (_SerialPortOpened && totallen >= 7)
                 {
-                    bool b7e_found = false;
+                    bool headerFound = false;
                     // Scans for the header 01 04 02 (slave 1, function 4, 2 data bytes); skipped
                     // bytes are discarded.
                     while (_SerialPortOpened && (start <= bufferdatalen - 7))
@@ -471,7 +471,7 @@ namespace ZENDENO.DataActivity
                             {
                                 sb.AppendLine(Convert.ToString(databuffer[i], 8));
                             }
-                            b7e_found = true;
+                            headerFound = true;
                             n = databuffer[start + 1];          //从第2个字节读取功能码
                             break;
                         }
@@ -485,7 +485,7 @@ namespace ZENDENO.DataActivity
                         bufferdatalen = totallen;
                         start = 0;
                     }
-                    if (bufferdatalen < 7 || !b7e_found) return;
+                    if (bufferdatalen < 7 || !headerFound) return;
                     // A frame that fails the CRC is still consumed, so parsing resumes after it
                     // rather than one byte later.
                     dealwithCmd(databuffer, 7);

@@ -5,16 +5,16 @@ namespace ZENDENO.DataActivity
     public class ConnectPing
     {
         /// <summary>
-        /// Sends one ICMP echo and returns true only on Success. millionSecond is its timeout in
-        /// milliseconds.
+        /// Sends one ICMP echo, waiting at most the given milliseconds, and returns true only on
+        /// Success.
         /// </summary>
-        public static bool TestNetConnection(string ipAddress, int millionSecond)
+        public static bool TestNetConnection(string ipAddress, int milliseconds)
         {
             Ping request = new Ping();
             PingReply result = null;
             try
             {
-                result = request.Send(ipAddress, millionSecond);
+                result = request.Send(ipAddress, milliseconds);
             }
             catch (SystemException sex)
             {
@@ -26,7 +26,7 @@ namespace ZENDENO.DataActivity
                 request.Dispose();
             }
 
-            return (result != null && result.Status == IPStatus.Success) ? true : false;
+            return result != null && result.Status == IPStatus.Success;
         }
     }
 }

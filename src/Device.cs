@@ -700,8 +700,6 @@ namespace ZENDENO.DataActivity
 
         public DateTime faceDetectSampleTime = System.DateTime.Now;
 
-        DateTime dt1 = System.DateTime.Now;
-
         // 自动删除过期的数据
         private bool deleteOldDaysPictureAndVideoFlag = false;
         private DateTime deleteOldDaysPictureAndVideoTime = DateTime.Now;
@@ -1380,7 +1378,7 @@ namespace ZENDENO.DataActivity
             {
                 // Port 4950 is fixed here for the transparent channel. Setting the shutter switch
                 // to 0 at start-up may throw, and that is only logged.
-                _transparentChannelNet = new TransparentChannelNet(irPara.IpAddr, (UInt16)(4950), 0);
+                _transparentChannelNet = new TransparentChannelNet(irPara.IpAddr, 4950, 0);
                 try
                 {
                     _transparentChannelNet.ir_shutter_switch(0);
@@ -1505,11 +1503,11 @@ namespace ZENDENO.DataActivity
                     }
                     Marshal.Copy(_ptrVLBmp_FD, _byVLArray_FD, 0, _byVLArray_FD.Length);
 
-                    DateTime dt1 = DateTime.Now;
+                    DateTime detectStart = DateTime.Now;
                     faceDetect_VL.Detect(_byVLArray_FD);
-                    DateTime dt2 = DateTime.Now;
-                    TimeSpan ts2 = dt2.Subtract(dt1);
-                    Console.WriteLine("Face Detect All Time : "+ (ts2.TotalMilliseconds / 1000).ToString());
+                    DateTime detectEnd = DateTime.Now;
+                    TimeSpan detectTime = detectEnd.Subtract(detectStart);
+                    Console.WriteLine("Face Detect All Time : "+ (detectTime.TotalMilliseconds / 1000).ToString());
                     
                     // _FaceDetecLock guards the face rectangle lists, and GetDefaultFaceRects
                     // takes the same lock. Monitor is re-entrant, so calling GetDefaultFaceRects
@@ -1988,12 +1986,12 @@ namespace ZENDENO.DataActivity
                 #endregion
                 _IRDetector.OnMeasureFilterChanged +=
                     new EventHandler(_IRDetector_OnMeasureFilterChanged);
-                Thread t1 = new Thread(() =>
+                Thread downloadConfigThread = new Thread(() =>
                 {
                     downloadlocalConfig();
                 });
-                t1.IsBackground = true;
-                t1.Start();
+                downloadConfigThread.IsBackground = true;
+                downloadConfigThread.Start();
                 Register(_IRDetector);
             }
             // 读取黑体表
@@ -2760,10 +2758,10 @@ namespace ZENDENO.DataActivity
                         }
                         BlackBodyTempr = _LocalDevConfig.MeasurePara.BlackBody.Temperature;
                     }
-                    this._IRDetector.TD.IMeasure.K_F = (short)(K_F);
+                    this._IRDetector.TD.IMeasure.K_F = K_F;
                     // CorrectX0 stores K_B scaled by -1000. For example, K_B 0.012 becomes -12.
                     // Convert.ToInt16 throws if K_B times -1000 falls outside -32768..32767.
-                    this._IRDetector.TD.IMeasure.CorrectX0 = (short)(Convert.ToInt16(K_B * (-1000)));
+                    this._IRDetector.TD.IMeasure.CorrectX0 = Convert.ToInt16(K_B * (-1000));
                     // The measured blackbody reference is the set temperature plus the H_B offset.
                     // For example, 35.0 + 0.3 gives 35.3.
                     this._IRDetector.TD.IMeasure.BlackBodyT = BlackBodyTempr + H_B;
@@ -3025,10 +3023,10 @@ namespace ZENDENO.DataActivity
 
              Thread trackfacethread = new Thread(() =>
                  {
-                     DateTime dt1 = DateTime.Now;
+                     DateTime traceStart = DateTime.Now;
                      if (_AlarmHandler != null)
                          _AlarmHandler.traceVLFace(imgbyte_VL);
-                     TimeSpan ts = DateTime.Now - dt1;
+                     TimeSpan ts = DateTime.Now - traceStart;
                      Console.WriteLine("_AlarmHandler.trackVLFace ; {0} ms", ts.TotalMilliseconds.ToString());
                  });
             trackfacethread.Start();

@@ -17,7 +17,7 @@ namespace ZENDENO.DataActivity
 
         public Device CurrDev
         {
-            get { return (_CurrDev == null) ? null : _CurrDev; }
+            get { return _CurrDev; }
             set { _CurrDev = value; }
         }
 

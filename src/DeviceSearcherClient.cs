@@ -31,7 +31,7 @@ namespace ZENDENO.DataActivity
         static string startSearchString = "#startSearch";
         static string resultSearchString = "#SearchResult";
 
-        static IPEndPoint iep1;
+        static IPEndPoint localEndPoint;
         public Dictionary<int, DeviceType> VldeviceTypeList = new Dictionary<int, DeviceType>();
         public Dictionary<int, DeviceStatus> VlDevicerStatusList = new Dictionary<int, DeviceStatus>();
 
@@ -44,10 +44,10 @@ namespace ZENDENO.DataActivity
             if (sock ==null)
             {
                 sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                iep1 = new IPEndPoint(System.Net.IPAddress.Parse("127.0.0.1"), clientport);
+                localEndPoint = new IPEndPoint(System.Net.IPAddress.Parse("127.0.0.1"), clientport);
                 // ReuseAddress is set before Bind so another socket can bind the same client port.
                 sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                sock.Bind(iep1);
+                sock.Bind(localEndPoint);
                
             }
           
@@ -66,9 +66,9 @@ namespace ZENDENO.DataActivity
         {
             // The datagram goes to loopback port 38010, not to a network broadcast. Replies arrive
             // on client port 28010.
-            IPEndPoint iep2 = new IPEndPoint(IPAddress.Parse("127.0.0.1"), serverport);
-            if(iep1 !=null)
-                sock.SendTo(data, iep2);
+            IPEndPoint serverEndPoint = new IPEndPoint(IPAddress.Parse("127.0.0.1"), serverport);
+            if(localEndPoint !=null)
+                sock.SendTo(data, serverEndPoint);
         }
 
 
@@ -84,7 +84,7 @@ namespace ZENDENO.DataActivity
             init();
             
             byte[] data = Encoding.Default.GetBytes(startSearchString);
-            if (iep1 != null)
+            if (localEndPoint != null)
                 BroadcastMessage(data);
         }
 
@@ -95,19 +95,19 @@ namespace ZENDENO.DataActivity
                 if (sock == null)
                 {
                     sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                    iep1 = new IPEndPoint(IPAddress.Any, clientport);
+                    localEndPoint = new IPEndPoint(IPAddress.Any, clientport);
                     sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                    sock.Bind(iep1);
+                    sock.Bind(localEndPoint);
 
                 }
                
-                EndPoint iep2 = iep1;
+                EndPoint remoteEndPoint = localEndPoint;
                 byte[] data = new byte[1024];
                 // The loop ends only when unInit or the finalizer clears receiveThread.
                 // ReceiveFrom blocks, so the exit is seen only after the next datagram arrives.
                 while (receiveThread != null)
                 {
-                    int recv = sock.ReceiveFrom(data, ref iep2);
+                    int recv = sock.ReceiveFrom(data, ref remoteEndPoint);
                     if (recv > 0)
                     {
                         dealwithCmd(data, recv);
@@ -140,9 +140,9 @@ namespace ZENDENO.DataActivity
             if (sock == null)
             {
                 sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                iep1 = new IPEndPoint(System.Net.IPAddress.Parse("127.0.0.1"), clientport);
+                localEndPoint = new IPEndPoint(System.Net.IPAddress.Parse("127.0.0.1"), clientport);
                 sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                sock.Bind(iep1);
+                sock.Bind(localEndPoint);
 
             }
             // A running receive thread is never started twice.
@@ -189,7 +189,7 @@ namespace ZENDENO.DataActivity
             Marshal.Copy(structPtr, arr, 0, size);
             //释放内存空间
             Marshal.FreeHGlobal(structPtr);
-            buff = (byte[])arr;
+            buff = arr;
             return true;
         }
         //byte数组转换结构体

@@ -494,7 +494,7 @@ namespace ZENDENO.DataActivity
           IntPtr ptrBmp = System.Runtime.InteropServices.Marshal.AllocHGlobal((int)bufferSize);
           UInt32 nSize = 0;
           bool nRet = false;
-          nRet = PlayCtrl.PlayM4_GetJPEG((Int32)_lPort, ptrBmp, (UInt32)(bufferSize),
+          nRet = PlayCtrl.PlayM4_GetJPEG(_lPort, ptrBmp, bufferSize,
                                          ref nSize);
           if (nRet)
           {
@@ -597,7 +597,7 @@ namespace ZENDENO.DataActivity
               Console.WriteLine(ex.ToString());
               return false;
           }
-          return (reply != null && reply.Status == System.Net.NetworkInformation.IPStatus.Success) ? true : false;          
+          return reply != null && reply.Status == System.Net.NetworkInformation.IPStatus.Success;          
       }
 
       #region/*实时视频数据流连接管理相关操作*/
@@ -664,7 +664,7 @@ namespace ZENDENO.DataActivity
               _VLHandle = HCNetSDK.NET_DVR_Login_V30(_CameraPara.IpAddr, _CameraPara.Port, _CameraPara.UserName, _CameraPara.Password, ref DeviceInfo);
               // NET_DVR_Login_V30 returns -1 on failure. Any other value is the user handle used
               // for configuration and shutter commands.
-              return _VLHandle == -1 ? false : true;
+              return _VLHandle != -1;
           }
           else
           {
@@ -736,7 +736,7 @@ namespace ZENDENO.DataActivity
           {
               _PlayHandle = HCNetSDK.NET_DVR_RealPlay_V40(_VLHandle, ref playInfo, null, IntPtr.Zero);
           }
-          return _PlayHandle == -1 ? false : true;
+          return _PlayHandle != -1;
       }
       private void FrameCallBack(int lRealHandle, uint dwDataType, IntPtr pBuffer, uint dwBufSize, IntPtr pUser)
       {          
@@ -849,10 +849,10 @@ namespace ZENDENO.DataActivity
               switch (dwCmd)
               {
                   case CmdKey.Zoom_In: //"ZOOM_IN":变倍调节,变倍调进
-                      HCNetSDK.NET_DVR_PTZControl(_PlayHandle, HCNetSDK.ZOOM_IN, (uint)0);
+                      HCNetSDK.NET_DVR_PTZControl(_PlayHandle, HCNetSDK.ZOOM_IN, 0);
                       break;
                   case CmdKey.Zoom_Out: //"ZOOM_OUT":变倍调节,变倍调出
-                      HCNetSDK.NET_DVR_PTZControl(_PlayHandle, HCNetSDK.ZOOM_OUT, (uint)0);
+                      HCNetSDK.NET_DVR_PTZControl(_PlayHandle, HCNetSDK.ZOOM_OUT, 0);
                       break;
                   case CmdKey.Zoom_Stop: //"ZOOM_STOP":停止变倍调节
                       // A stop is the same command sent with dwStop = 1, which ends the motion
@@ -861,10 +861,10 @@ namespace ZENDENO.DataActivity
                       break;
 
                   case CmdKey.FocusFar:
-                      HCNetSDK.NET_DVR_PTZControl(_PlayHandle, HCNetSDK.FOCUS_FAR, (uint)0);
+                      HCNetSDK.NET_DVR_PTZControl(_PlayHandle, HCNetSDK.FOCUS_FAR, 0);
                       break;
                   case CmdKey.FocusNear:
-                      HCNetSDK.NET_DVR_PTZControl(_PlayHandle, HCNetSDK.FOCUS_NEAR, (uint)0);
+                      HCNetSDK.NET_DVR_PTZControl(_PlayHandle, HCNetSDK.FOCUS_NEAR, 0);
                       break;
                   case CmdKey.FocusStop:
                       HCNetSDK.NET_DVR_PTZControl(_PlayHandle, HCNetSDK.FOCUS_FAR, 1);
@@ -957,7 +957,7 @@ namespace ZENDENO.DataActivity
 
           }
 
-          return _PlayHandle == -1 ? false : true;
+          return _PlayHandle != -1;
       }
 
       private void VLDataCallBackFunc(int lRealHandle, uint dwDataType, IntPtr pBuffer, uint dwBufSize, IntPtr pUser)
@@ -1116,7 +1116,6 @@ namespace ZENDENO.DataActivity
           // High-temperature points come first and low-temperature points follow at offset
           // lastCount. Either list may be null, but not both.
           if ((srcTPs1 == null && srcTPs2 == null) || !_TransformMatrixflag) return null;
-          if (srcTPs1 == null && srcTPs2 == null) return null;
           int Num = 0;
           if (srcTPs1 != null) Num += srcTPs1.Length;
           if (srcTPs2 != null) Num += srcTPs2.Length;
@@ -1322,8 +1321,8 @@ namespace ZENDENO.DataActivity
                   // A mouse point at 0 on either axis is treated as unset and not drawn.
                   if (x0 > 0 && y0 > 0)
                   {
-                      double x1 = (double)(_TransformMatrix[0, 0] * x0 + _TransformMatrix[0, 1] * y0 + _TransformMatrix[0, 2]);
-                      double y1 = (double)(_TransformMatrix[1, 0] * x0 + _TransformMatrix[1, 1] * y0 + _TransformMatrix[1, 2]);
+                      double x1 = _TransformMatrix[0, 0] * x0 + _TransformMatrix[0, 1] * y0 + _TransformMatrix[0, 2];
+                      double y1 = _TransformMatrix[1, 0] * x0 + _TransformMatrix[1, 1] * y0 + _TransformMatrix[1, 2];
                       if (x1 >= 0 && y1 >= 0 && x1 <= 1280 && y1 <= 960)
                       {
                           x1 = x1 * _DrawWidth / 1280;
@@ -1362,12 +1361,12 @@ namespace ZENDENO.DataActivity
                       {
                           // Face tracking gets its own copy, made under the backup lock, so the
                           // queued bitmap is not the one GetStream replaces on the next frame.
-                          Bitmap btp1 = new Bitmap(_BmpFrameData_BK);
+                          Bitmap traceBmp = new Bitmap(_BmpFrameData_BK);
                           try
                           {
-                              if (btp1 != null)
+                              if (traceBmp != null)
                               {
-                                  Device._AlarmHandler.EnterVLTraceDataQueue(btp1);
+                                  Device._AlarmHandler.EnterVLTraceDataQueue(traceBmp);
                               }
                           }
                           catch (SystemException ex)
@@ -1419,22 +1418,22 @@ namespace ZENDENO.DataActivity
           switch (getPicflag)
           {
               case 1:
-                  nRet = PlayCtrl.PlayM4_GetBMP((Int32)_lPort, ptrBmp, (UInt32)(bufferSize),
+                  nRet = PlayCtrl.PlayM4_GetBMP(_lPort, ptrBmp, bufferSize,
                                                 ref nSize);
                   if (!nRet)
                   {
                       getPicflag = 2;
-                      nRet = PlayCtrl.PlayM4_GetJPEG((Int32)_lPort, ptrBmp, (UInt32)(bufferSize),
+                      nRet = PlayCtrl.PlayM4_GetJPEG(_lPort, ptrBmp, bufferSize,
                                                      ref nSize);
                   }
                   break;
               case 2:
-                  nRet = PlayCtrl.PlayM4_GetJPEG((Int32)_lPort, ptrBmp, (UInt32)(bufferSize),
+                  nRet = PlayCtrl.PlayM4_GetJPEG(_lPort, ptrBmp, bufferSize,
                                          ref nSize);
                   if (!nRet)
                   {
                       getPicflag = 1;
-                      nRet = PlayCtrl.PlayM4_GetBMP((Int32)_lPort, ptrBmp, (UInt32)(bufferSize),
+                      nRet = PlayCtrl.PlayM4_GetBMP(_lPort, ptrBmp, bufferSize,
                                                     ref nSize);
                   }
                   break;
@@ -1537,24 +1536,24 @@ namespace ZENDENO.DataActivity
           switch (getPicflag)
           {
               case 1:
-                  nRet = PlayCtrl.PlayM4_GetBMP((Int32)_lPort, _OutputptrBmp, (UInt32)(bufferSize),
+                  nRet = PlayCtrl.PlayM4_GetBMP(_lPort, _OutputptrBmp, bufferSize,
                                            ref nSize);
                   if (!nRet)
                   {
-                      uint pp = PlayCtrl.PlayM4_GetLastError((Int32)_lPort);
+                      uint pp = PlayCtrl.PlayM4_GetLastError(_lPort);
                       getPicflag = 2;
-                      nRet = PlayCtrl.PlayM4_GetJPEG((Int32)_lPort, _OutputptrBmp, (UInt32)(bufferSize),
+                      nRet = PlayCtrl.PlayM4_GetJPEG(_lPort, _OutputptrBmp, bufferSize,
                                                      ref nSize);
                   }
                   break;
               case 2:
-                  nRet = PlayCtrl.PlayM4_GetJPEG((Int32)_lPort, _OutputptrBmp, (UInt32)(bufferSize),
+                  nRet = PlayCtrl.PlayM4_GetJPEG(_lPort, _OutputptrBmp, bufferSize,
                                                  ref nSize);
                   if (!nRet)
                   {
-                      uint pp = PlayCtrl.PlayM4_GetLastError((Int32)_lPort);
+                      uint pp = PlayCtrl.PlayM4_GetLastError(_lPort);
                       getPicflag = 1;
-                      nRet = PlayCtrl.PlayM4_GetBMP((Int32)_lPort, _OutputptrBmp, (UInt32)(bufferSize),
+                      nRet = PlayCtrl.PlayM4_GetBMP(_lPort, _OutputptrBmp, bufferSize,
                                                     ref nSize);
                   }
                   break;
@@ -1622,18 +1621,18 @@ namespace ZENDENO.DataActivity
           switch (getPicflag)
           {
               case 1:
-                  nRet = PlayCtrl.PlayM4_GetBMP((Int32)_lPort, ptrBmp, (UInt32)(bufferSize),
+                  nRet = PlayCtrl.PlayM4_GetBMP(_lPort, ptrBmp, bufferSize,
                                          ref nSize);
                   if (!nRet)
                   {
-                      uint pp = PlayCtrl.PlayM4_GetLastError((Int32)_lPort);
+                      uint pp = PlayCtrl.PlayM4_GetLastError(_lPort);
                       getPicflag = 2;
-                      nRet = PlayCtrl.PlayM4_GetJPEG((Int32)_lPort, ptrBmp, (UInt32)(bufferSize),
+                      nRet = PlayCtrl.PlayM4_GetJPEG(_lPort, ptrBmp, bufferSize,
                                                      ref nSize);
                   }
                   break;
               case 2:
-                  nRet = PlayCtrl.PlayM4_GetJPEG((Int32)_lPort, ptrBmp, (UInt32)(bufferSize),
+                  nRet = PlayCtrl.PlayM4_GetJPEG(_lPort, ptrBmp, bufferSize,
                                          ref nSize);
                   break;
           }          
