@@ -309,10 +309,9 @@ namespace ZENDENO.DataActivity
                 int liHeight = 0;
                 try
                 {
-                    // The box is 10 px larger than the reported face in both directions. The casts
-                    // truncate any fraction.
-                    liWidth = (int)tps[0].FaceWidth + 10;
-                    liHeight = (int)tps[0].FaceHeight + 10;
+                    // The box is 10 px larger than the reported face in both directions.
+                    liWidth = tps[0].FaceWidth + 10;
+                    liHeight = tps[0].FaceHeight + 10;
                     // Centres the label over the box. liWidth / 2 is integer division. Example: X
                     // 100, FaceWidth 190 gives liWidth 200, and a label 120 wide starts at 100 +
                     // 100 − 60 = 140.
