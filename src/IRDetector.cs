@@ -1027,7 +1027,6 @@ namespace ZENDENO.DataActivity
                     // Copy, rotation and the ready flag happen under Y16FrameDataObj, so readers
                     // holding that lock never see a half-copied or half-rotated frame.
                     Marshal.Copy(Y16Info.Y16Data, dector._MeasureData, 0, Y16Info.Y16DataLen);
-                    int ff = dector._MeasureData[dector._MeasureData.Length - 1];
                     // The rotation is applied when the camera is NOT in down-install mode, the
                     // opposite of the bitmap flips in GetStream.
                     if (!dector.device.IsDownInstallMode)
@@ -1146,11 +1145,11 @@ namespace ZENDENO.DataActivity
                     // around when cast to byte.
                     if (Y > 255)
                     {
-                        Y8[i * 3] = (byte)(255); Y8[i * 3 + 1] = (byte)(255); Y8[i * 3 + 2] = (byte)(255);
+                        Y8[i * 3] = 255; Y8[i * 3 + 1] = 255; Y8[i * 3 + 2] = 255;
                     }
                     else if (Y < 0)
                     {
-                        Y8[i * 3] = (byte)(0); Y8[i * 3 + 1] = (byte)(0); Y8[i * 3 + 2] = (byte)(0);
+                        Y8[i * 3] = 0; Y8[i * 3 + 1] = 0; Y8[i * 3 + 2] = 0;
                     }
                     else
                     {
@@ -1320,16 +1319,16 @@ namespace ZENDENO.DataActivity
                 else if ((nDeviceType == NetMTCoreSDKNew.GD_MTC_IRDeviceType.NETHS) || (nDeviceType == NetMTCoreSDKNew.GD_MTC_IRDeviceType.ZS02B640x480HS))
                 {
                     Flag = nFlag;
-                    Thread t = new Thread(new ThreadStart(changeinsatell));
+                    Thread t = new Thread(new ThreadStart(changeInstall));
                     t.Start();
                 }
             }
         }
         int Flag = 0;
-        private void changeinsatell()
+        private void changeInstall()
         {
             NetMTCoreSDKNew.GD_MTC_SDK_SetImageFlip(_NetMTCore_SessionId, Flag);
-            NetMTCoreSDKNew.GD_MTC_SDK_saveB2(_NetMTCore_SessionId, new IntPtr(0));
+            NetMTCoreSDKNew.GD_MTC_SDK_saveB2(_NetMTCore_SessionId, IntPtr.Zero);
         }
         /// <summary>
         /// The timer is switched off while the handler runs, so a slow ping or open cannot overlap
@@ -1356,8 +1355,8 @@ namespace ZENDENO.DataActivity
                     NoSignalEventHandlerEvent();
                     if (!_IsRunning)
                     {
-                        bool test = OpenStream();
-                        if (test)
+                        bool opened = OpenStream();
+                        if (opened)
                             _Device.updateCurves();
                     }
                 }

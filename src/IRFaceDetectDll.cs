@@ -17,7 +17,7 @@ namespace ZENDENO.DataActivity
         static string weightsFilename = "face-yolov3-tiny_599000.weights";
         [DllImport(yolo_cpp_dll_path, EntryPoint = "initdetector", CallingConvention = CallingConvention.StdCall)]
         public static extern int initdetector(string configurationFilename = "face-yolov3-tiny.cfg", string weightsFilename = "face-yolov3-tiny_599000.weights", int gpu = 0);
-        [DllImport("yolo_cpp_dll.dll", EntryPoint = "uninitdetector", CallingConvention = CallingConvention.StdCall)]
+        [DllImport(yolo_cpp_dll_path, EntryPoint = "uninitdetector", CallingConvention = CallingConvention.StdCall)]
         public static extern void uninitdetector(int id);
         public struct stRectPos
         {

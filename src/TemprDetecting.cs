@@ -638,14 +638,14 @@ namespace ZENDENO.DataActivity
             
             // Reads the 3x3 averaged AD around the blackbody point rather than a single pixel, so
             // one noisy pixel does not shift every corrected temperature in the frame.
-            short ur = getAD(_MeasureData, black_x, black_y);
-            blacktemp_fact = _IMeasure.ADValueToTempr(ur); //获取黑体ad值
+            short blackAD = getAD(_MeasureData, black_x, black_y);
+            blacktemp_fact = _IMeasure.ADValueToTempr(blackAD); //获取黑体ad值
 
 
-            float ftmp2 = blacktemp_fact - last_blacktemp_fact;
+            float blackTChange = blacktemp_fact - last_blacktemp_fact;
             // A change of 0.2 degrees or more between two frames counts as a blackbody jump. The
             // counter resets on any steadier frame, so it only counts consecutive jumps.
-            if (Math.Abs(ftmp2) >= 0.2)
+            if (Math.Abs(blackTChange) >= 0.2)
             {
                 _BlackTErrorNum++;
             }
@@ -745,10 +745,10 @@ namespace ZENDENO.DataActivity
             _black_y = black_y;
 
                         
-            short ur = getAD(y16, black_x, black_y);
+            short blackAD = getAD(y16, black_x, black_y);
             // This local hides the field of the same name. The field and last_blacktemp_fact are
             // not touched by this variant.
-            float blacktemp_fact = _IMeasure.ADValueToTempr(ur); //获取黑体ad值
+            float blacktemp_fact = _IMeasure.ADValueToTempr(blackAD); //获取黑体ad值
 
             blacktempdiff_fact_WithAFRame = IMeasure.BlackBodyT - blacktemp_fact;
 
@@ -936,7 +936,7 @@ namespace ZENDENO.DataActivity
                     _IMeasure.CurShutterBaseT = (short)(_IRDetector.ShutterT * 10);
                 }
             }
-            bool fff = GetBlackTempreWithAFrameY16(y16);
+            GetBlackTempreWithAFrameY16(y16);
 
 
         }
@@ -991,7 +991,7 @@ namespace ZENDENO.DataActivity
                         _IMeasure.CurShutterBaseT = (short)(_IRDetector.ShutterT * 10);                        
                     }
                 }
-                bool fff = GetBlackTempre();
+                GetBlackTempre();
                 RefreshAlarmAD();
                 // Face correction and the extreme search have their own catch. A failure there
                 // still lets the alarm-region steps run, although they would then use the flags
@@ -1007,7 +1007,6 @@ namespace ZENDENO.DataActivity
                     System.Console.WriteLine(ue.ToString());
                 }
              
-                DateTime timekaishi = DateTime.Now;
                 GetFrameAlarmArea(_MeasureData);
                 SetTemperatureDetectingPoints();
                 if (IsOpenAlarm_LT)                  
@@ -1047,7 +1046,7 @@ namespace ZENDENO.DataActivity
                      int x1 = i % StaticVaries.Y16Width;
                      int y = i / StaticVaries.Y16Width;
 
-                    if (!(StaticVaries.Y16Width - x1 <= 3) && (StaticVaries.Y16Height - y > 2))
+                    if (!(StaticVaries.Y16Width - x1 <= _DIXWIDTH) && (StaticVaries.Y16Height - y > _DIXHEIGHT))
                     {
                         if (_IRDetector.device.isInFaceArea(x1, y, faceRect))
                         {
@@ -1098,7 +1097,7 @@ namespace ZENDENO.DataActivity
                     x1 = i % StaticVaries.Y16Width;
                     y = i / StaticVaries.Y16Width;
 
-                    if (!(StaticVaries.Y16Width - x1 <= 3) && (StaticVaries.Y16Height - y > 2))
+                    if (!(StaticVaries.Y16Width - x1 <= _DIXWIDTH) && (StaticVaries.Y16Height - y > _DIXHEIGHT))
                     {
                         if (_IRDetector.device.isInFaceArea(x1, y, faceRect))
                         {
@@ -1151,7 +1150,7 @@ namespace ZENDENO.DataActivity
                     x1 = i % StaticVaries.Y16Width;
                     y = i / StaticVaries.Y16Width;
 
-                    if (!(StaticVaries.Y16Width - x1 <= 3) && (StaticVaries.Y16Height - y > 2))
+                    if (!(StaticVaries.Y16Width - x1 <= _DIXWIDTH) && (StaticVaries.Y16Height - y > _DIXHEIGHT))
                     {
                         if (_IRDetector.device.isInFaceArea(x1, y, faceRect))
                         {
@@ -1200,7 +1199,7 @@ namespace ZENDENO.DataActivity
             {                
                 x = i % StaticVaries.Y16Width;
                 y = i / StaticVaries.Y16Width;
-                if (!(StaticVaries.Y16Width - x <= 3) && (StaticVaries.Y16Height - y > 2))
+                if (!(StaticVaries.Y16Width - x <= _DIXWIDTH) && (StaticVaries.Y16Height - y > _DIXHEIGHT))
                 {
                     if (_IRDetector.device.isInFaceArea(x, y, faceRect))
                     {
@@ -1670,12 +1669,12 @@ namespace ZENDENO.DataActivity
             {
                 if (_ShieldAreaFlagArray[j] == 0)
                 {
-                    bool bigModify = pAdArray[j] > maxTemprPoint.ADValue ? true : false;
-                    bool smallModify = pAdArray[j] < minTemprPoint.ADValue ? true : false;
+                    bool bigModify = pAdArray[j] > maxTemprPoint.ADValue;
+                    bool smallModify = pAdArray[j] < minTemprPoint.ADValue;
 
                     int x = j % StaticVaries.Y16Width;
                      int y = j / StaticVaries.Y16Width;
-                     if (!(StaticVaries.Y16Width - x <= 3) && (StaticVaries.Y16Height - y > 2))
+                     if (!(StaticVaries.Y16Width - x <= _DIXWIDTH) && (StaticVaries.Y16Height - y > _DIXHEIGHT))
                      {
                          if (bigModify || smallModify)
                          {
@@ -2046,7 +2045,6 @@ namespace ZENDENO.DataActivity
             maindot_x = seed_point.X;
             maindot_y = seed_point.Y;
 
-            int _MAX_STACK_POINTS1 = _MAX_STACK_POINTS*2;
             // The centroid is accumulated into the values the caller passes in, so the caller must
             // zero ptCentroid before each call.
             ptCentroid.X += seed_point.X;
@@ -2230,7 +2228,6 @@ namespace ZENDENO.DataActivity
             {
                 return;
             }
-            DateTime oldtime = DateTime.Now;
             if (IsOpenAlarm || IsOpenAlarm_LT)
             {
                 for (int y = 0; y < StaticVaries.Y16Height; y++)
@@ -2414,7 +2411,6 @@ namespace ZENDENO.DataActivity
                     }
                 }
             }
-            TimeSpan time1 = oldtime - DateTime.Now;
             // Only the slots filled in this frame are sorted, so slots left from earlier frames
             // never reach the leading entries that the cursor builders take.
             Array.Sort(_HighTLinkedArea, 0, _HighTemprAreaNum);
@@ -2471,7 +2467,6 @@ namespace ZENDENO.DataActivity
             }
             if (!_IRDetector.device._IsStartFace)
                 return;
-            DateTime oldtime = DateTime.Now;
             if (IsOpenAlarm)
             {
                 for (int y = 0; y < StaticVaries.Y16Height; y++)
@@ -2559,7 +2554,6 @@ namespace ZENDENO.DataActivity
                     }
                 }
             }
-            TimeSpan time1 = oldtime - DateTime.Now;
             Array.Sort(_HighTLinkedArea, 0, _HighTemprAreaNumEX);
             return;
         }
