@@ -49,22 +49,19 @@ namespace ZENDENO.DataActivity
 
         private short[] _Y16NoParamline = new short[g_FrameLength];
 
-        private System.Threading.Thread _Y16TimeNoiseFliterThread = null;
+        private System.Threading.Thread _Y16TimeNoiseFilterThread = null;
         private Queue<short[]> _Y16Queue = new Queue<short[]>();
         private short[] _Y16OutputData = new short[StaticVaries.Y16Width * (StaticVaries.Y16Height + 1)];
         public TimeNoiseFilter()
         {
             nframe = 0;
-            int tblLen = GAUSS_TABLE_LEN;
-            int dTimeFliterSigma = g_nTimeFilterSigma;
-
-            CalcWeightTable(ref g_usWeightTable, tblLen, dTimeFliterSigma);
-            _Y16TimeNoiseFliterThread = new System.Threading.Thread(Y16TimeNoiseFliterThread);
-            _Y16TimeNoiseFliterThread.IsBackground = true;
-            _Y16TimeNoiseFliterThread.Start();
+            CalcWeightTable(ref g_usWeightTable, GAUSS_TABLE_LEN, g_nTimeFilterSigma);
+            _Y16TimeNoiseFilterThread = new System.Threading.Thread(Y16TimeNoiseFilterThread);
+            _Y16TimeNoiseFilterThread.IsBackground = true;
+            _Y16TimeNoiseFilterThread.Start();
         }
 
-        private void Y16TimeNoiseFliterThread()
+        private void Y16TimeNoiseFilterThread()
         {
             while (true)
             {
@@ -76,7 +73,7 @@ namespace ZENDENO.DataActivity
                     // Row 0 of the buffer is skipped and copied back untouched, so only the
                     // Y16Height image rows are filtered.
                     Array.Copy(data, StaticVaries.Y16Width, _Y16NoParamline, 0, _Y16NoParamline.Length);
-                    TimeNoiseFliterNo2(ref _Y16NoParamline, StaticVaries.Y16Width, StaticVaries.Y16Height);
+                    TimeNoiseFilterNo2(ref _Y16NoParamline, StaticVaries.Y16Width, StaticVaries.Y16Height);
                     Array.Copy(_Y16NoParamline, 0, data, StaticVaries.Y16Width, _Y16NoParamline.Length);
                     lock (_Y16OutputData)
                     {
@@ -103,7 +100,7 @@ namespace ZENDENO.DataActivity
         /// absolute change over a 3x3 neighbourhood. The first call only stores the frame and
         /// leaves it unchanged.
         /// </summary>
-        private void TimeNoiseFliterNo2(ref short[] pusSrc, int nWidth, int nHeight)
+        private void TimeNoiseFilterNo2(ref short[] pusSrc, int nWidth, int nHeight)
         {
             int nCounter = nWidth * nHeight;
             int diff = 0;
