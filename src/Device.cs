@@ -1877,7 +1877,7 @@ namespace ZENDENO.DataActivity
             }
         }
 
-        private void porcessFrameThreadFun()
+        private void processFrameThreadFun()
         {
             while (_processFrameWithThread != null)
             {
@@ -1999,8 +1999,7 @@ namespace ZENDENO.DataActivity
 
             #endregion
 
-            bool bIsOpenIRDevSuccessfully = true;
-            return bIsOpenIRDevSuccessfully;
+            return true;
         }
 
         /// <summary>
@@ -3269,7 +3268,7 @@ namespace ZENDENO.DataActivity
                     {
                         if (BBMeasureError == null)
                         {
-                            BBMeasureError = new Thread(BBMeasureErrorMeaasgeShowThread);
+                            BBMeasureError = new Thread(BBMeasureErrorMessageShowThread);
                             BBMeasureError.Start();
                         }
                         return;
@@ -3299,7 +3298,7 @@ namespace ZENDENO.DataActivity
                 if (OnBBTempreture != null) OnBBTempreture(BBTempretur);
             }
         }
-        private string BitmapDataToBase64Sting(Bitmap bmp)
+        private string BitmapDataToBase64String(Bitmap bmp)
         {
             string imageSource = "";
             MemoryStream ms = new MemoryStream();
@@ -3314,7 +3313,7 @@ namespace ZENDENO.DataActivity
         /// <summary>
         /// 黑体温升故障提醒
         /// </summary>
-        private void BBTGErrorMeaasgeShowThread()
+        private void BBTGErrorMessageShowThread()
         {
             MsgBoxHelper.IntelligentClose("黑体功能异常提醒");
             System.Windows.Forms.MessageBox.Show("当前黑体温升出现问题，请联系高德售后人员检查黑体", "黑体功能异常提醒", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -3323,7 +3322,7 @@ namespace ZENDENO.DataActivity
         /// <summary>
         /// 黑体温度稳定性异常
         /// </summary>
-        private void BBMeasureErrorMeaasgeShowThread()
+        private void BBMeasureErrorMessageShowThread()
         {
             MsgBoxHelper.IntelligentClose("黑体功能异常提醒");
             System.Windows.Forms.MessageBox.Show("当前黑体温度稳定性出现问题，请联系高德售后人员检查黑体", "黑体功能异常提醒", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -3766,8 +3765,8 @@ namespace ZENDENO.DataActivity
                 return 0.0f;
             if (this.IRDetector != null)
             {
-                Int16 ss = 0;
-                return this.IRDetector.TD.GetRectAreaTempre(faceRect, ref ss, ref fTempShell);
+                Int16 highad = 0;
+                return this.IRDetector.TD.GetRectAreaTempre(faceRect, ref highad, ref fTempShell);
             }
             else
                 return 0.0f;
@@ -3778,8 +3777,8 @@ namespace ZENDENO.DataActivity
                 return 0.0f;
             if (this.IRDetector != null)
             {
-                Int16 ss = 0;
-                return this.IRDetector.TD.GetRectAreaTempreWithAFrame(y16,faceRect, ref ss, ref fTempShell,ref highx,ref highy);
+                Int16 highad = 0;
+                return this.IRDetector.TD.GetRectAreaTempreWithAFrame(y16,faceRect, ref highad, ref fTempShell,ref highx,ref highy);
             }
             else
                 return 0.0f;
