@@ -453,25 +453,25 @@ namespace ZENDENO.DataActivity
         /// 600 counts from its last accepted value. Larger jumps are dropped and the previous
         /// ADArray stays. The index is row-major with 384 values per row.
         /// </summary>
-        private void setblackBodyY16Array(IRDetector dector)
+        private void setblackBodyY16Array(IRDetector detector)
         {
-            int index = dector.TD.black_y * 384 + dector.TD.black_x;
-            if (index >= dector.MeasureData.Length || index < 0)
+            int index = detector.TD.black_y * 384 + detector.TD.black_x;
+            if (index >= detector.MeasureData.Length || index < 0)
             {
-                dector.TD.IMeasure.ADArray = dector.MeasureData;
+                detector.TD.IMeasure.ADArray = detector.MeasureData;
             }
             else
             {
-                short tempY16 = dector.MeasureData[dector.TD.black_y * 384 + dector.TD.black_x];
+                short tempY16 = detector.MeasureData[detector.TD.black_y * 384 + detector.TD.black_x];
                 // While blackBodyY16 still holds 32677, the first reading is accepted
                 // unconditionally and becomes the reference.
-                if (dector.TD.blackBodyY16 != 32677)
+                if (detector.TD.blackBodyY16 != 32677)
                 {
-                    short diffValue = (short)(dector.TD.blackBodyY16 - tempY16);
+                    short diffValue = (short)(detector.TD.blackBodyY16 - tempY16);
                     if (Math.Abs(diffValue) < 600)
                     {
-                        dector.TD.IMeasure.ADArray = dector.MeasureData;
-                        dector.TD.blackBodyY16 = tempY16;
+                        detector.TD.IMeasure.ADArray = detector.MeasureData;
+                        detector.TD.blackBodyY16 = tempY16;
                     }
 
                     else
@@ -482,8 +482,8 @@ namespace ZENDENO.DataActivity
                 else
                 {
 
-                    dector.TD.IMeasure.ADArray = dector.MeasureData;
-                    dector.TD.blackBodyY16 = tempY16;
+                    detector.TD.IMeasure.ADArray = detector.MeasureData;
+                    detector.TD.blackBodyY16 = tempY16;
                 }
             }
         }
@@ -988,67 +988,67 @@ namespace ZENDENO.DataActivity
         /// </summary>
         public static int y16Cb(ref NetMTCoreSDKNew.GD_MTC_CALLBACK_Y16Info Y16Info, IntPtr pUser)
         {
-            IRDetector dector = null;
+            IRDetector detector = null;
             int sesssionid_kb = pUser.ToInt32();
-            dector = findIRDetector(sesssionid_kb);
-            if (dector == null)
+            detector = findIRDetector(sesssionid_kb);
+            if (detector == null)
                 return 1;
-            dector.IsStartY16 = true;
-            lock (dector.DllDataObj)
+            detector.IsStartY16 = true;
+            lock (detector.DllDataObj)
             {
-                if (dector.PicWidth == 0 || dector.PicWidth == -1)
+                if (detector.PicWidth == 0 || detector.PicWidth == -1)
                 {
-                    dector.PicWidth = Y16Info.ImgWidth;
-                    dector.PicHeight = Y16Info.ImgHeight;
-                    StaticVaries.Y16Width = dector.PicWidth;
-                    StaticVaries.Y16Height = dector.PicHeight;
+                    detector.PicWidth = Y16Info.ImgWidth;
+                    detector.PicHeight = Y16Info.ImgHeight;
+                    StaticVaries.Y16Width = detector.PicWidth;
+                    StaticVaries.Y16Height = detector.PicHeight;
                 }
                 //心跳处理
-                if ((dector.realNetDataCount++) >= 65535)
+                if ((detector.realNetDataCount++) >= 65535)
                 {
-                    dector.realNetDataCount = 0;
+                    detector.realNetDataCount = 0;
                 }
             }
             try
             {
                 // The buffer is only ever enlarged. A smaller frame reuses the larger array, and
                 // the copy below fills only the frame's own length.
-                if (dector._MeasureData == null)
+                if (detector._MeasureData == null)
                 {
-                    dector._MeasureData = new short[Y16Info.Y16DataLen];
+                    detector._MeasureData = new short[Y16Info.Y16DataLen];
                 }
                 else
                 {
-                    if (dector._MeasureData.Length < Y16Info.Y16DataLen)
-                        dector._MeasureData = new short[Y16Info.Y16DataLen];
+                    if (detector._MeasureData.Length < Y16Info.Y16DataLen)
+                        detector._MeasureData = new short[Y16Info.Y16DataLen];
                 }
-                lock (dector.Y16FrameDataObj)
+                lock (detector.Y16FrameDataObj)
                 {
                     // Copy, rotation and the ready flag happen under Y16FrameDataObj, so readers
                     // holding that lock never see a half-copied or half-rotated frame.
-                    Marshal.Copy(Y16Info.Y16Data, dector._MeasureData, 0, Y16Info.Y16DataLen);
+                    Marshal.Copy(Y16Info.Y16Data, detector._MeasureData, 0, Y16Info.Y16DataLen);
                     // The rotation is applied when the camera is NOT in down-install mode, the
                     // opposite of the bitmap flips in GetStream.
-                    if (!dector.device.IsDownInstallMode)
-                        dector.rotationTranformY16();
-                    dector.Y16FrameDataFlag = true;
-                    dector.Y16FrameIndex = 0;
+                    if (!detector.device.IsDownInstallMode)
+                        detector.rotationTranformY16();
+                    detector.Y16FrameDataFlag = true;
+                    detector.Y16FrameIndex = 0;
                 }
 
                 // A one-shot raw dump: the flag is cleared after a single frame is written to a
                 // timestamped .raw file in the application folder. Each sample takes two bytes.
-                if (dector._startSnapY16)
+                if (detector._startSnapY16)
                 {//存储原始y16数据
                     using (FileStream fs = new FileStream(System.AppDomain.CurrentDomain.BaseDirectory + DateTime.Now.ToString("yyyyMMdd HHmmss") + ".raw", FileMode.Create))
                     {
-                        if (dector.y16Buffer == null)
-                            dector.y16Buffer = new byte[Y16Info.Y16DataLen * 2];
-                        Marshal.Copy(Y16Info.Y16Data, dector.y16Buffer, 0, Y16Info.Y16DataLen * 2);
-                        fs.Write(dector.y16Buffer, 0, Y16Info.Y16DataLen * 2);
-                        dector._startSnapY16 = false;
+                        if (detector.y16Buffer == null)
+                            detector.y16Buffer = new byte[Y16Info.Y16DataLen * 2];
+                        Marshal.Copy(Y16Info.Y16Data, detector.y16Buffer, 0, Y16Info.Y16DataLen * 2);
+                        fs.Write(detector.y16Buffer, 0, Y16Info.Y16DataLen * 2);
+                        detector._startSnapY16 = false;
                     }
                 }
-                dector.linkstateinfo = 0;
+                detector.linkstateinfo = 0;
             }
             catch (Exception ex)
             {
@@ -1164,43 +1164,43 @@ namespace ZENDENO.DataActivity
         /// </summary>
         public static int rgbCb(ref NetMTCoreSDKNew.GD_MTC_CALLBACK_RGBInfo RGBInfo, IntPtr pUser)
         {
-            IRDetector dector = null;
+            IRDetector detector = null;
             int sesssionid_kb = pUser.ToInt32();
-            dector = findIRDetector(sesssionid_kb);
-            if (dector == null)
+            detector = findIRDetector(sesssionid_kb);
+            if (detector == null)
                 return 1;
-            if (dector.PicWidth == 0)
+            if (detector.PicWidth == 0)
             {
-                dector.PicWidth = RGBInfo.ImgWidth;
-                dector.PicHeight = RGBInfo.ImgHeight;
-                StaticVaries.Y16Width = dector.PicWidth;
-                StaticVaries.Y16Height = dector.PicHeight;
+                detector.PicWidth = RGBInfo.ImgWidth;
+                detector.PicHeight = RGBInfo.ImgHeight;
+                StaticVaries.Y16Width = detector.PicWidth;
+                StaticVaries.Y16Height = detector.PicHeight;
             }
-            lock (dector.DllDataObj)
+            lock (detector.DllDataObj)
             {
                 int nLen = RGBInfo.ImgWidth * RGBInfo.ImgHeight * 3;
-                if (dector._FrameData == null)
+                if (detector._FrameData == null)
                 {
-                    dector._FrameData = new byte[RGBInfo.RGBDataLen];
+                    detector._FrameData = new byte[RGBInfo.RGBDataLen];
                 }
                 else
                 {
-                    if (dector._FrameData.Length < RGBInfo.RGBDataLen)
-                        dector._FrameData = new byte[RGBInfo.RGBDataLen];
+                    if (detector._FrameData.Length < RGBInfo.RGBDataLen)
+                        detector._FrameData = new byte[RGBInfo.RGBDataLen];
                 }
-                if (dector._FrameDataToSnapIRPic == null)
+                if (detector._FrameDataToSnapIRPic == null)
                 {
-                    dector._FrameDataToSnapIRPic = new byte[RGBInfo.RGBDataLen];
+                    detector._FrameDataToSnapIRPic = new byte[RGBInfo.RGBDataLen];
                 }
                 else
                 {
-                    if (dector._FrameDataToSnapIRPic.Length < RGBInfo.RGBDataLen)
-                        dector._FrameDataToSnapIRPic = new byte[RGBInfo.RGBDataLen];
+                    if (detector._FrameDataToSnapIRPic.Length < RGBInfo.RGBDataLen)
+                        detector._FrameDataToSnapIRPic = new byte[RGBInfo.RGBDataLen];
                 }
                 try
                 {
-                    Marshal.Copy(RGBInfo.RGBData, dector._FrameData, 0, RGBInfo.RGBDataLen);
-                    Marshal.Copy(RGBInfo.RGBData, dector._FrameDataToSnapIRPic, 0, RGBInfo.RGBDataLen);
+                    Marshal.Copy(RGBInfo.RGBData, detector._FrameData, 0, RGBInfo.RGBDataLen);
+                    Marshal.Copy(RGBInfo.RGBData, detector._FrameDataToSnapIRPic, 0, RGBInfo.RGBDataLen);
                 }
                 catch (SystemException ex)
                 {
@@ -1210,7 +1210,7 @@ namespace ZENDENO.DataActivity
             // Setting the counter to 1, not incrementing it, means GetStream draws at most one
             // bitmap per received frame. Frames that arrive before GetStream runs overwrite each
             // other.
-            dector._FrameDataNum = 1;
+            detector._FrameDataNum = 1;
             return 0;
         }
 

@@ -873,30 +873,30 @@ namespace ZENDENO.DataActivity
         /// which case the first frame is always accepted. A frame that fails the check leaves
         /// ADArray and blackBodyY16 unchanged.
         /// </summary>
-        private void setblackBodyY16Array(IIRDetector dector)
+        private void setblackBodyY16Array(IIRDetector detector)
         {
-            int index = (dector.TD.black_y * 384 + dector.TD.black_x);
+            int index = (detector.TD.black_y * 384 + detector.TD.black_x);
             if (index >= _MeasureData.Length || index < 0)
             {
-                dector.TD.IMeasure.ADArray = _MeasureData;
+                detector.TD.IMeasure.ADArray = _MeasureData;
                 return;
             }
-            short cvalue = dector.MeasureData[dector.TD.black_y * 384 + dector.TD.black_x];
-            if (dector.TD.blackBodyY16 != 32767)
+            short cvalue = detector.MeasureData[detector.TD.black_y * 384 + detector.TD.black_x];
+            if (detector.TD.blackBodyY16 != 32767)
             {
                 // The difference is cast to short before Math.Abs. Gaps larger than the short
                 // range wrap around, and may then fall under 600.
-                short MeasureDatatemp = (short)(dector.TD.blackBodyY16 - cvalue);
+                short MeasureDatatemp = (short)(detector.TD.blackBodyY16 - cvalue);
                 if (Math.Abs(MeasureDatatemp) < 600)
                 {
-                    dector.TD.IMeasure.ADArray = _MeasureData;
-                    dector.TD.blackBodyY16 = cvalue;
+                    detector.TD.IMeasure.ADArray = _MeasureData;
+                    detector.TD.blackBodyY16 = cvalue;
                 }
             }
             else
             {
-                dector.TD.IMeasure.ADArray = _MeasureData;
-                dector.TD.blackBodyY16 = cvalue;
+                detector.TD.IMeasure.ADArray = _MeasureData;
+                detector.TD.blackBodyY16 = cvalue;
             }
         }
 
