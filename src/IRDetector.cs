@@ -414,14 +414,14 @@ namespace ZENDENO.DataActivity
         /// static callbacks use this map to find their instance. Adding an existing detector
         /// replaces its value, so there is always at most one entry per detector.
         /// </summary>
-        private static void AddIRDetector(IRDetector detector, int sesssionid)
+        private static void AddIRDetector(IRDetector detector, int sessionid)
         {
             if (!irdetectorlist.ContainsKey(detector))
-                irdetectorlist.Add(detector, sesssionid);
+                irdetectorlist.Add(detector, sessionid);
             else
             {
                 irdetectorlist.Remove(detector);
-                irdetectorlist.Add(detector, sesssionid);
+                irdetectorlist.Add(detector, sessionid);
             }
         }
 
@@ -436,13 +436,13 @@ namespace ZENDENO.DataActivity
         /// The lookup is by value. If two detectors share a DevID, the first one found in
         /// enumeration is returned.
         /// </summary>
-        private static IRDetector findIRDetector(int sesssionid_kb)
+        private static IRDetector findIRDetector(int sessionid_kb)
         {
-            if (!irdetectorlist.ContainsValue(sesssionid_kb))
+            if (!irdetectorlist.ContainsValue(sessionid_kb))
                 return null;
             foreach (KeyValuePair<IRDetector, int> kvp in irdetectorlist)
             {
-                if (kvp.Value == sesssionid_kb)
+                if (kvp.Value == sessionid_kb)
                     return kvp.Key;
             }
             return null;
@@ -989,8 +989,8 @@ namespace ZENDENO.DataActivity
         public static int y16Cb(ref NetMTCoreSDKNew.GD_MTC_CALLBACK_Y16Info Y16Info, IntPtr pUser)
         {
             IRDetector detector = null;
-            int sesssionid_kb = pUser.ToInt32();
-            detector = findIRDetector(sesssionid_kb);
+            int sessionid_kb = pUser.ToInt32();
+            detector = findIRDetector(sessionid_kb);
             if (detector == null)
                 return 1;
             detector.IsStartY16 = true;
@@ -1165,8 +1165,8 @@ namespace ZENDENO.DataActivity
         public static int rgbCb(ref NetMTCoreSDKNew.GD_MTC_CALLBACK_RGBInfo RGBInfo, IntPtr pUser)
         {
             IRDetector detector = null;
-            int sesssionid_kb = pUser.ToInt32();
-            detector = findIRDetector(sesssionid_kb);
+            int sessionid_kb = pUser.ToInt32();
+            detector = findIRDetector(sessionid_kb);
             if (detector == null)
                 return 1;
             if (detector.PicWidth == 0)
